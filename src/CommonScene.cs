@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityEngine.UI;
+using DG.Tweening;
+using UniRx;
+using UniRx.Triggers;
+
+public class CommonScene : MonoBehaviour
+{
+    // Use this for initialization
+    void Start()
+    {
+        // Vsync must be off, or Unity ignores targetFrameRate.
+        QualitySettings.vSyncCount = 0;
+        Application.targetFrameRate = 30;
+    }
+}
