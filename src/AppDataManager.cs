@@ -9,7 +9,6 @@ using UnityEngine.UI;
 using HTTP;
 using LitJson;
 using Entity;
-using UniExtensions;
 
 /// <summary>
 /// Singleton that fetches notices, personal and common rewards and the content manifest, then

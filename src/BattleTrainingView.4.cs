@@ -5,7 +5,6 @@ using Entity;
 using Model;
 using UnityEngine;
 using UnityEngine.UI;
-using UniExtensions;
 
 /// <summary>
 /// InGameViewのコピー

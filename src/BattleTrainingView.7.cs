@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using Util;
 using Model;
-using Protocol;
 
 public class BattleTrainingView : View
 {

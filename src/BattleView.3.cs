@@ -5,8 +5,6 @@ using UnityEngine.UI;
 using System;
 using Entity;
 using Model;
-using GameEnums;
-using Galtevel.Common;
 
 /// <summary>
 /// 戦闘画面クラス

@@ -4,8 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Model;
 using UnityEngine.UI;
-using UniExtensions;
-using UniRx;
 
 public partial class BattleView : View
 {

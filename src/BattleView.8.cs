@@ -3,13 +3,8 @@ using UnityEngine.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SMS.Component;
-using TouchScript.Gestures;
-using Common.Struct;
-using Cutscene;
 using Random = System.Random;
 
-using GameProgress = BB.GameProgress;
 
 /// <summary>
 /// バトルのビュー

@@ -1,8 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
-using UniRx;
-using UniRx.Triggers;
 
 public class CommonScene : MonoBehaviour
 {

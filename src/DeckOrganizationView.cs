@@ -6,7 +6,6 @@ using Model;
 
 using UnityEngine;
 using UnityEngine.UI;
-using UnityExtension;
 
 public class DeckOrganizationView : View {
 	private List<UserUnit> userUnits;

@@ -1,10 +1,7 @@
-using ProjectUtility;
 using Entity;
 using System.Collections.Generic;
-using UniExtensions;
 using UnityEngine;
 using UnityEngine.UI;
-using Utility;
 
 public class GachaResultView : View {
   [SerializeField]

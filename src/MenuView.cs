@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UniRx;
 
 /// <summary>
 /// Settings menu; every handler is bound once in Awake, so the buttons work before the first open.

@@ -1,7 +1,5 @@
 using Entity;
 using LitJson;
-using PellavanUtility.Dao;
-using PgSqlite;
 using Prime31;
 using System;
 using System.Collections;

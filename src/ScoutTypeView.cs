@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UniExtensions;
 
 public class ScoutTypeView : View
 {   

@@ -1,8 +1,6 @@
 using Entity;
-using PellavanUtility.Dao;
 using UnityEngine;
 using System.Collections.Generic;
-using PgSqlite;
 
 public class StoreManager : SingletonMonoBehaviourFast<StoreManager>
 {

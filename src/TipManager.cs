@@ -1,5 +1,4 @@
 using Entity;
-using PellavanUtility.Dao;
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;

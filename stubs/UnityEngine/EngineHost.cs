@@ -1,0 +1,109 @@
+// The host's side of the engine stand-in: the frame loop that the Player and the tests drive
+// (RunFrame, RunFor, RunUntil, Settle), end-of-frame destruction, and the count of network work
+// under way that HTTP.Request and WWW keep.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace UnityEngine
+{
+    public static class EngineHost
+    {
+        static readonly List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
+        static int pendingNetwork;
+
+        /// <summary>Exceptions that reached the engine, as Unity logs them.</summary>
+        public static readonly List<Exception> Exceptions = new List<Exception>();
+        public static int PendingNetwork { get { return Volatile.Read(ref pendingNetwork); } }
+        public static void NetworkStarted() { Interlocked.Increment(ref pendingNetwork); }
+        public static void NetworkFinished() { Interlocked.Decrement(ref pendingNetwork); }
+
+        internal static void ScheduleDestroy(Object obj, float at) { destroyQueue.Add((obj, at)); }
+        internal static void OnComponentAdded(Component c) { Resources.FillSerializedReferences(c); }
+
+        /// <summary>Runs one frame: Start, Update, due Invokes, coroutines, LateUpdate, then the destroys that are due.</summary>
+        public static void RunFrame()
+        {
+            Time.Advance();
+            var behaviours = ActiveBehaviours();
+            foreach (var mb in behaviours) if (!mb.started && mb.isActiveAndEnabled && !mb.isDestroyed) { mb.started = true; Messages.Call(mb, "Start"); }
+            foreach (var mb in behaviours) if (mb.started && mb.isActiveAndEnabled && !mb.isDestroyed) Messages.Call(mb, "Update");
+            foreach (var mb in ActiveBehaviours())
+            {
+                foreach (var inv in mb.invocations.Where(i => i.at <= Time.time).ToList())
+                {
+                    if (inv.repeat > 0) inv.at += inv.repeat; else mb.invocations.Remove(inv);
+                    Messages.Call(mb, inv.method);
+                }
+                foreach (var co in mb.coroutines.ToArray()) if (!mb.isDestroyed && mb.gameObject.activeInHierarchy) co.Step();
+            }
+            foreach (var mb in ActiveBehaviours()) if (mb.started && mb.isActiveAndEnabled && !mb.isDestroyed) Messages.Call(mb, "LateUpdate");
+            foreach (var item in destroyQueue.Where(d => d.at <= Time.time).ToList())
+            {
+                destroyQueue.Remove(item);
+                item.obj.DestroyNow();
+            }
+            if (PendingNetwork > 0) Thread.Sleep(1);
+        }
+
+        static List<MonoBehaviour> ActiveBehaviours()
+        {
+            return GameObject.live.ToArray().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
+        }
+
+        /// <summary>Runs frames for this many seconds of game time.</summary>
+        public static void RunFor(float seconds)
+        {
+            float end = Time.time + seconds;
+            while (Time.time < end - 0.0001f) RunFrame();
+        }
+
+        /// <summary>Runs frames until the condition holds; false if it did not within the wall-clock bound.</summary>
+        public static bool RunUntil(Func<bool> condition, float maxRealSeconds = 60f)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(maxRealSeconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > deadline) return false;
+                RunFrame();
+            }
+            return true;
+        }
+
+        /// <summary>Runs frames until no network work is under way and a few more frames have passed.</summary>
+        public static void Settle(float maxRealSeconds = 30f)
+        {
+            int quiet = 0;
+            RunUntil(() => (quiet = PendingNetwork == 0 ? quiet + 1 : 0) > 10, maxRealSeconds);
+        }
+
+        /// <summary>Destroys every live object (a fresh scene for the next test).</summary>
+        public static void Reset()
+        {
+            foreach (var g in GameObject.live.ToArray()) if (g.transform.parent == null) g.DestroyNow();
+            destroyQueue.Clear();
+            Exceptions.Clear();
+        }
+
+        /// <summary>
+        /// Missing-art rule: a Find that matches no live object takes the object for a part of the newest live
+        /// placeholder prefab, and makes it there as a blank placeholder.
+        /// </summary>
+        internal static GameObject MissingObject(string name, string tag)
+        {
+            var host = GameObject.live.LastOrDefault(g => g.isPlaceholder && g.transform.parent == null && g.activeInHierarchy);
+            var made = new GameObject(name ?? tag) { isPlaceholder = true };
+            if (tag != null) made.tag = tag;
+            if (host != null) made.transform.SetParent(host.transform, false);
+            return made;
+        }
+
+        internal static GameObject MakeBlankChild(GameObject parent, string name)
+        {
+            var child = new GameObject(name, parent.transform.GetType()) { isPlaceholder = true };
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+    }
+}

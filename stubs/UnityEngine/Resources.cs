@@ -1,0 +1,75 @@
+// Stand-in for Unity's Resources and the engine assets that are not written (scenes, prefabs, sprites,
+// clips). Missing-art rule: Load of an asset that is not there gives a blank placeholder of the asked type,
+// named after the last path segment; a placeholder GameObject (a prefab) carries the game's MonoBehaviour
+// class named like the segment (trailing digits dropped), when there is one. A component on a placeholder
+// gets its null serialized references filled with blank child placeholders named after the field.
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        static GameObject prefabRoot;
+        static readonly System.Collections.Generic.Dictionary<(string, Type), Object> loaded = new System.Collections.Generic.Dictionary<(string, Type), Object>();
+
+        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+        public static Object Load(string path) { return Load(path, typeof(GameObject)); }
+        public static Object Load(string path, Type type)
+        {
+            if (loaded.TryGetValue((path, type), out var cached) && cached != null) return cached;
+            return loaded[(path, type)] = MakeAsset(path, type);
+        }
+
+        static Object MakeAsset(string path, Type type)
+        {
+            string name = path.Substring(path.LastIndexOf('/') + 1);
+            if (type == typeof(GameObject) || type == typeof(Object)) return MakePrefab(name);
+            var asset = (Object)Activator.CreateInstance(type, true);
+            asset.name = name;
+            return asset;
+        }
+
+        /// <summary>A blank prefab: inactive under a hidden root so that Instantiate makes the live copies.</summary>
+        static GameObject MakePrefab(string name)
+        {
+            if (prefabRoot == null) { prefabRoot = new GameObject("(prefabs)"); prefabRoot.SetActive(false); GameObject.live.Remove(prefabRoot); }
+            var prefab = new GameObject(name, typeof(RectTransform)) { isPlaceholder = true };
+            GameObject.live.Remove(prefab);
+            prefab.transform.SetParentRaw(prefabRoot.transform);
+            var script = FindScript(Regex.Replace(name, "[0-9]+$", ""));
+            if (script != null) prefab.AddComponent(script);
+            return prefab;
+        }
+
+        internal static Type FindScript(string className)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .FirstOrDefault(t => t.Name == className && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType);
+        }
+
+        internal static void FillSerializedReferences(Component c)
+        {
+            if (!c.gameObject.isPlaceholder || c is Transform) return;
+            for (var t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute)) || f.GetValue(c) != null) continue;
+                    if (f.FieldType == typeof(GameObject))
+                        f.SetValue(c, c.transform.Find(f.Name).gameObject);
+                    else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
+                        f.SetValue(c, c.transform.Find(f.Name).gameObject.GetComponent(f.FieldType));
+                    else if (f.FieldType.IsArray)
+                        f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                    else if (f.FieldType == typeof(string))
+                        f.SetValue(c, "");
+                    else if (typeof(IList).IsAssignableFrom(f.FieldType) && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
+                        f.SetValue(c, Activator.CreateInstance(f.FieldType));
+                }
+        }
+    }
+}
