@@ -73,3 +73,12 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine
+{
+    /// <summary>Engine asset stand-ins: blank, with the name they were loaded by.</summary>
+    public class Sprite : Object { }
+    public class Texture : Object { public int width { get; set; } public int height { get; set; } }
+    public class Texture2D : Texture { }
+    public class AudioClip : Object { public float length { get; set; } }
+}

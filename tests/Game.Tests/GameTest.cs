@@ -20,6 +20,29 @@ namespace Game.Tests
             EngineHost.Reset();
         }
 
+        /// <summary>Puts the server's master data where the master-data download would unpack it.</summary>
+        protected void InstallMasterDb()
+        {
+            string sql = File.ReadAllText(Path.Combine(RepoRoot, "stubs/GameServer/data/master.sql"));
+            using (var c = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(PersistentPath, "master.db") + ";Pooling=False"))
+            {
+                c.Open();
+                var cmd = c.CreateCommand();
+                cmd.CommandText = sql;
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        protected static string RepoRoot
+        {
+            get
+            {
+                var dir = new DirectoryInfo(AppContext.BaseDirectory);
+                while (!File.Exists(Path.Combine(dir.FullName, "Game.sln"))) dir = dir.Parent;
+                return dir.FullName;
+            }
+        }
+
         public virtual void Dispose()
         {
             EngineHost.Reset();

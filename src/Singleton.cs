@@ -1,0 +1,16 @@
+/// <summary>
+/// Plain class of which one instance lives for the whole process.
+/// </summary>
+public class Singleton<T> where T : class, new()
+{
+    private static T instance;
+
+    public static T Instance {
+        get {
+            if (instance == null) {
+                instance = new T();
+            }
+            return instance;
+        }
+    }
+}

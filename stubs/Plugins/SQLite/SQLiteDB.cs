@@ -1,0 +1,23 @@
+// Replacement of the SQLite plug-in's database handle, handing on to Microsoft.Data.Sqlite.
+using Microsoft.Data.Sqlite;
+
+public class SQLiteDB
+{
+    internal SqliteConnection Connection { get; private set; }
+
+    public string Path { get; private set; }
+
+    public void Open(string path)
+    {
+        Close();
+        Path = path;
+        Connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = path, Pooling = false }.ToString());
+        Connection.Open();
+    }
+
+    public void Close()
+    {
+        Connection?.Dispose();
+        Connection = null;
+    }
+}
