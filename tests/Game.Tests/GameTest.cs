@@ -12,6 +12,23 @@ namespace Game.Tests
     {
         protected readonly string PersistentPath;
 
+        static GameServer.Server server;
+
+        /// <summary>The game server stand-in, started once on a free loopback port; the proxy setting points at it.</summary>
+        protected static GameServer.Server Server
+        {
+            get
+            {
+                if (server == null)
+                {
+                    server = new GameServer.Server(Path.Combine(RepoRoot, "stubs/GameServer/data"));
+                    server.Start(0).Wait();
+                    Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + server.Port);
+                }
+                return server;
+            }
+        }
+
         protected GameTest()
         {
             PersistentPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
