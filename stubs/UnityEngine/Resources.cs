@@ -18,6 +18,8 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
         public static Object Load(string path) { return Load(path, typeof(GameObject)); }
+        /// <summary>Missing art: the folder or sheet holds one blank placeholder named after the last path segment.</summary>
+        public static T[] LoadAll<T>(string path) where T : Object { return new[] { Load<T>(path) }; }
         public static Object Load(string path, Type type)
         {
             if (loaded.TryGetValue((path, type), out var cached) && cached != null) return cached;
@@ -78,7 +80,41 @@ namespace UnityEngine
 {
     /// <summary>Engine asset stand-ins: blank, with the name they were loaded by.</summary>
     public class Sprite : Object { }
+    public class Material : Object { public Color color { get; set; } }
+    public class Font : Object { }
+    public class TextAsset : Object { public string text { get; set; } = ""; public byte[] bytes { get; set; } = new byte[0]; }
     public class Texture : Object { public int width { get; set; } public int height { get; set; } }
     public class Texture2D : Texture { }
     public class AudioClip : Object { public float length { get; set; } }
+}
+
+namespace UnityEngine
+{
+    public class AsyncOperation : CustomYieldInstruction
+    {
+        public bool isDone { get { return true; } }
+        public float progress { get { return 1f; } }
+        public override bool keepWaiting { get { return false; } }
+    }
+
+    public class AssetBundleCreateRequest : AsyncOperation { public AssetBundle assetBundle { get; internal set; } }
+
+    /// <summary>
+    /// Missing-art rule for asset bundles: a bundle file that is not there loads as a blank bundle, and each
+    /// asset asked of it is a blank placeholder named after the asset.
+    /// </summary>
+    public class AssetBundle : Object
+    {
+        public static AssetBundle LoadFromFile(string path) { return new AssetBundle { name = System.IO.Path.GetFileName(path) }; }
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest { assetBundle = LoadFromFile(path) }; }
+        public T LoadAsset<T>(string assetName) where T : Object { return (T)LoadAsset(assetName, typeof(T)); }
+        public Object LoadAsset(string assetName, Type type) { return Resources.Load(name + "/" + assetName, type); }
+        public void Unload(bool unloadAllLoadedObjects) { }
+    }
+
+    public static class GUIUtility
+    {
+        /// <summary>The clipboard of this machine is not reached; the copied text is kept here.</summary>
+        public static string systemCopyBuffer { get; set; } = "";
+    }
 }
