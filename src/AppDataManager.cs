@@ -479,6 +479,7 @@ public class AppDataManager : SingletonMonoBehaviourFast<AppDataManager>
                             try
                             {
                                 fs.Write(www.bytes, 0, www.size);
+                                fs.Flush();
                                 Debug.Log(dlFilePath);
 
                                 if (System.IO.File.Exists(dlFilePath + ".old"))

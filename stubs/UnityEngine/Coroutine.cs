@@ -82,8 +82,15 @@ namespace UnityEngine
 
         void Finish()
         {
-            done = true;
+            Stop();
             owner.coroutines.Remove(this);
+        }
+
+        /// <summary>Ends the coroutine; its iterators are disposed, so their finally blocks run.</summary>
+        internal void Stop()
+        {
+            done = true;
+            while (stack.Count > 0) (stack.Pop() as IDisposable)?.Dispose();
         }
     }
 }

@@ -35,6 +35,27 @@ namespace Game.Tests
             Directory.CreateDirectory(PersistentPath);
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", PersistentPath);
             EngineHost.Reset();
+            typeof(GameDataManager).GetField("token", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        }
+
+        class Runner : MonoBehaviour { }
+
+        /// <summary>Runs a coroutine of the game to its end and gives the last value it yielded.</summary>
+        protected static object Run(System.Collections.IEnumerator routine, float maxRealSeconds = 30)
+        {
+            bool done = false;
+            var runner = new GameObject("test-runner").AddComponent<Runner>();
+            runner.StartCoroutine(Then(runner.StartCoroutine(routine), () => done = true));
+            Assert.True(EngineHost.RunUntil(() => done, maxRealSeconds), "the coroutine did not end");
+            EngineHost.Settle();
+            UnityEngine.Object.Destroy(runner.gameObject);
+            return routine.Current;
+        }
+
+        static System.Collections.IEnumerator Then(Coroutine first, Action then)
+        {
+            yield return first;
+            then();
         }
 
         /// <summary>Puts the server's master data where the master-data download would unpack it.</summary>
