@@ -60,7 +60,7 @@ public static class GameObjectUtility
     /// <summary>
     /// 最初の子
     /// </summary>
-    public static GameObject FindChild(GameObject parent)
+    public static GameObject FindChild(this GameObject parent)
     {
         return parent.transform.childCount == 0 ? null : parent.transform.GetChild(0).gameObject;
     }
@@ -68,7 +68,7 @@ public static class GameObjectUtility
     /// <summary>
     /// 直下の子(非アクティブも含む)
     /// </summary>
-    public static List<GameObject> FindChildren(GameObject parent)
+    public static List<GameObject> FindChildren(this GameObject parent)
     {
         var children = new List<GameObject>();
         if (parent == null) {
@@ -95,7 +95,7 @@ public static class GameObjectUtility
         return found;
     }
 
-    public static GameObject FindParent(GameObject go)
+    public static GameObject FindParent(this GameObject go)
     {
         return go.transform.parent == null ? null : go.transform.parent.gameObject;
     }

@@ -1,7 +1,6 @@
 // Runs the game server stand-in alone: dotnet run --project stubs/GameServer -- --port 8080
 using System;
 using System.IO;
-using System.Threading;
 
 namespace GameServer
 {
@@ -15,11 +14,7 @@ namespace GameServer
             var server = new Server(Path.Combine(AppContext.BaseDirectory, "data"));
             server.Start(port).Wait();
             Console.WriteLine("Game server stand-in on 127.0.0.1:" + server.Port + " (set http_proxy=http://127.0.0.1:" + server.Port + ")");
-            var stop = new ManualResetEventSlim();
-            Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();
-            stop.Wait();
-            server.Stop().Wait();
+            server.WaitForShutdown();
         }
     }
 }

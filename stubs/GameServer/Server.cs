@@ -14,6 +14,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace GameServer
@@ -57,6 +58,13 @@ namespace GameServer
             app.Run(Handle);
             await app.StartAsync();
             Port = new Uri(app.Urls.First()).Port;
+        }
+
+        /// <summary>Blocks until the process is told to stop (Ctrl+C or SIGTERM), then cleans up.</summary>
+        public void WaitForShutdown()
+        {
+            app.WaitForShutdownAsync().Wait();
+            Directory.Delete(filesDir, true);
         }
 
         public async Task Stop()

@@ -30,6 +30,25 @@ namespace UnityEngine
         public static string version { get { return "1.0"; } }
         public static string loadedLevelName { get; internal set; } = "";
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
+
+        /// <summary>
+        /// Scenes are engine assets that are not written: loading "x_scene" makes a GameObject named after the scene,
+        /// tagged and carrying the game's MonoBehaviour class named after it (common_scene -> CommonScene).
+        /// </summary>
+        public static void LoadLevelAdditive(string sceneName)
+        {
+            string className = string.Concat(sceneName.Split('_').Select(p => p.Length == 0 ? p : char.ToUpperInvariant(p[0]) + p.Substring(1)));
+            var go = new GameObject(sceneName) { tag = className };
+            var script = Resources.FindScript(className);
+            if (script != null) go.AddComponent(script); else Debug.LogWarning("No script for scene " + sceneName);
+        }
+
+        public static void LoadLevel(string sceneName)
+        {
+            EngineHost.Reset();
+            loadedLevelName = sceneName;
+            LoadLevelAdditive(sceneName);
+        }
         public static void Quit() { Debug.Log("Application.Quit"); }
     }
 
@@ -117,6 +136,8 @@ namespace UnityEngine
             return Values.TryGetValue(key, out var v) && v[0] == 's' ? v.Substring(1) : defaultValue;
         }
     }
+
+    public static class QualitySettings { public static int vSyncCount { get; set; } }
 
     public static class Screen
     {

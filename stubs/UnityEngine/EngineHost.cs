@@ -78,6 +78,26 @@ namespace UnityEngine
             RunUntil(() => (quiet = PendingNetwork == 0 ? quiet + 1 : 0) > 10, maxRealSeconds);
         }
 
+        /// <summary>The open view: the newest live, active root object made from a prefab.</summary>
+        public static GameObject OpenView()
+        {
+            return GameObject.live.LastOrDefault(g => g.isPlaceholder && g.transform.parent == null && g.activeInHierarchy);
+        }
+
+        /// <summary>The first active object in the subtree whose name or path (A/B/C) ends as asked.</summary>
+        public static GameObject FindIn(GameObject root, string path)
+        {
+            if (root == null) return null;
+            return root.Subtree().FirstOrDefault(g => g.activeInHierarchy && PathOf(g, root).EndsWith("/" + path.Trim('/')));
+        }
+
+        static string PathOf(GameObject g, GameObject root)
+        {
+            string path = "";
+            for (var t = g.transform; t != null; t = t.parent) { path = "/" + t.name + path; if (t.gameObject == root) break; }
+            return path;
+        }
+
         /// <summary>Destroys every live object (a fresh scene for the next test).</summary>
         public static void Reset()
         {
@@ -88,14 +108,16 @@ namespace UnityEngine
 
         /// <summary>
         /// Missing-art rule: a Find that matches no live object takes the object for a part of the newest live
-        /// placeholder prefab, and makes it there as a blank placeholder.
+        /// placeholder prefab, and makes it there as a blank placeholder. With no such prefab live, nothing is
+        /// found, as in Unity (LoadCommonObject relies on that to load common_scene once).
         /// </summary>
         internal static GameObject MissingObject(string name, string tag)
         {
-            var host = GameObject.live.LastOrDefault(g => g.isPlaceholder && g.transform.parent == null && g.activeInHierarchy);
+            var host = OpenView();
+            if (host == null) return null;
             var made = new GameObject(name ?? tag) { isPlaceholder = true };
             if (tag != null) made.tag = tag;
-            if (host != null) made.transform.SetParent(host.transform, false);
+            made.transform.SetParent(host.transform, false);
             return made;
         }
 

@@ -39,6 +39,9 @@ namespace UnityEngine.EventSystems
         public static bool Tap(GameObject target)
         {
             if (target == null || !target.activeInHierarchy || !TapsEnabled) return false;
+            // as Unity's event bubbling: the tap goes to the nearest object up the hierarchy that handles it
+            while (target.GetComponents<Component>().OfType<IEventSystemHandler>().FirstOrDefault() == null && target.transform.parent != null)
+                target = target.transform.parent.gameObject;
             var data = new PointerEventData(current) { pointerPress = target, position = target.transform.position };
             var handlers = target.GetComponents<Component>().OfType<IEventSystemHandler>().ToList();
             foreach (var h in handlers.OfType<IPointerDownHandler>()) Invoke(() => h.OnPointerDown(data), h);

@@ -76,6 +76,7 @@ namespace UnityEngine
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
         public void Clear() { }
+        public bool IsAlive() { return isPlaying; }
     }
 
     public struct AnimatorStateInfo

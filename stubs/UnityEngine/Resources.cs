@@ -14,6 +14,7 @@ namespace UnityEngine
     public static class Resources
     {
         static GameObject prefabRoot;
+        static bool scriptsLoaded;
         static readonly System.Collections.Generic.Dictionary<(string, Type), Object> loaded = new System.Collections.Generic.Dictionary<(string, Type), Object>();
 
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
@@ -49,6 +50,13 @@ namespace UnityEngine
 
         internal static Type FindScript(string className)
         {
+            if (!scriptsLoaded)
+            {
+                // as the player does, every assembly beside the program is loaded, so the game's scripts are found
+                scriptsLoaded = true;
+                foreach (var file in System.IO.Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+                    try { Assembly.LoadFrom(file); } catch (Exception e) when (e is BadImageFormatException || e is System.IO.IOException) { }
+            }
             return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
                 .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
                 .FirstOrDefault(t => t.Name == className && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType);

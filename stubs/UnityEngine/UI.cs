@@ -56,6 +56,7 @@ namespace UnityEngine.UI
         public ColorBlock colors { get; set; }
         public Graphic targetGraphic { get; set; }
         public bool IsInteractable() { return interactable && isActiveAndEnabled; }
+        public void Select() { }
     }
 
     public class Button : Selectable, IPointerClickHandler

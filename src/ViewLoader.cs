@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// 画面の切り替え。今の画面を閉じて、画面名のプレハブを読み込んで開き、画面名の履歴を持つ
+/// </summary>
+public class ViewLoader : SingletonMonoBehaviourFast<ViewLoader>
+{
+    private const string PATH_VIEWS = "Views/";
+
+    public string prevViewName;
+    private View currentView;
+    private List<string> history = new List<string>();
+
+    public View CurrentView {
+        get { return currentView; }
+    }
+
+    public View CleanLoad(string viewName, params object[] parameters)
+    {
+        if (currentView != null) {
+            prevViewName = currentView.name;
+            history.Add(prevViewName);
+            currentView.Close();
+            currentView.gameObject.SetActive(false);
+            Destroy(currentView.gameObject);
+        }
+        GameObject go = (GameObject)Instantiate(Resources.Load(PATH_VIEWS + viewName));
+        go.name = viewName;
+        currentView = go.GetComponent<View>();
+        currentView.Open(parameters);
+        return currentView;
+    }
+
+    public string PopHistory()
+    {
+        if (history.Count == 0) {
+            return null;
+        }
+        string viewName = history[history.Count - 1];
+        history.RemoveAt(history.Count - 1);
+        return viewName;
+    }
+}
