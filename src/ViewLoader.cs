@@ -9,6 +9,7 @@ public class ViewLoader : SingletonMonoBehaviourFast<ViewLoader>
     private const string PATH_VIEWS = "Views/";
 
     public string prevViewName;
+    private GameObject current;
     private View currentView;
     private List<string> history = new List<string>();
 
@@ -18,17 +19,21 @@ public class ViewLoader : SingletonMonoBehaviourFast<ViewLoader>
 
     public View CleanLoad(string viewName, params object[] parameters)
     {
-        if (currentView != null) {
-            prevViewName = currentView.name;
+        if (current != null) {
+            prevViewName = current.name;
             history.Add(prevViewName);
-            currentView.Close();
-            currentView.gameObject.SetActive(false);
-            Destroy(currentView.gameObject);
+            if (currentView != null) {
+                currentView.Close();
+            }
+            current.SetActive(false);
+            Destroy(current);
         }
-        GameObject go = (GameObject)Instantiate(Resources.Load(PATH_VIEWS + viewName));
-        go.name = viewName;
-        currentView = go.GetComponent<View>();
-        currentView.Open(parameters);
+        current = (GameObject)Instantiate(Resources.Load(PATH_VIEWS + viewName));
+        current.name = viewName;
+        currentView = current.GetComponent<View>();
+        if (currentView != null) {
+            currentView.Open(parameters);
+        }
         return currentView;
     }
 

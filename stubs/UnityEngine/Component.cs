@@ -30,11 +30,28 @@ namespace UnityEngine
 
         internal virtual void Activate() { }
         internal virtual void Deactivate() { }
+        /// <summary>
+        /// The copy Instantiate makes: a copy of the fields in which events start with no runtime listeners and
+        /// lists and dictionaries are new containers, as Unity's serialization copy has them.
+        /// </summary>
         internal virtual Component CloneForInstantiate()
         {
             var c = (Component)MemberwiseClone();
             c.isDestroyed = false;
             c.awoken = false;
+            for (var t = GetType(); t != typeof(Component); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var v = f.GetValue(this);
+                    if (v == null || f.FieldType.IsValueType || v is string || v is Object) continue;
+                    var type = v.GetType();
+                    if (type.Namespace == "UnityEngine.Events" || type.BaseType?.Namespace == "UnityEngine.Events")
+                        f.SetValue(c, Activator.CreateInstance(type, true));
+                    else if (v is IList || v is IDictionary)
+                        if (type.GetConstructor(new[] { type }) is var copy && copy != null) f.SetValue(c, copy.Invoke(new[] { v }));
+                        else if (type.IsGenericType && type.GetGenericArguments().Length == 1)
+                            f.SetValue(c, Activator.CreateInstance(type, v));
+                }
             return c;
         }
         internal override void DestroyNow()

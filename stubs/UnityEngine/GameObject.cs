@@ -133,7 +133,8 @@ namespace UnityEngine
                 var c = t.gameObject.GetComponents<T>().FirstOrDefault();
                 if (c != null) return c;
             }
-            return default(T);
+            // missing art: on a blank placeholder the object itself stands for the parent that would carry T
+            return isPlaceholder ? (T)(object)GetComponent(typeof(T)) : default(T);
         }
 
         public void SendMessage(string methodName) { SendMessage(methodName, null); }

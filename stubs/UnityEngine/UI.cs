@@ -134,7 +134,13 @@ namespace UnityEngine.UI
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public OnChangeEvent onValueChange { get; set; } = new OnChangeEvent();
         public OnChangeEvent onValueChanged { get { return onValueChange; } set { onValueChange = value; } }
-        public Text textComponent { get; set; }
+        Text textComp;
+        /// <summary>On a blank placeholder the field has its Text child, as the prefab would.</summary>
+        public Text textComponent
+        {
+            get { if (textComp == null && gameObject.isPlaceholder) textComp = transform.Find("Text").gameObject.GetComponent<Text>(); return textComp; }
+            set { textComp = value; }
+        }
         public Graphic placeholder { get; set; }
         public int characterLimit { get; set; }
         public bool isFocused { get; private set; }

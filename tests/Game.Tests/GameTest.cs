@@ -58,6 +58,42 @@ namespace Game.Tests
             then();
         }
 
+        /// <summary>Starts the game as the Player does (main_scene) and waits for its first view.</summary>
+        protected static GameObject StartGame()
+        {
+            _ = Server;
+            Application.LoadLevel("main_scene");
+            Assert.True(EngineHost.RunUntil(() => EngineHost.OpenView() != null, 60), "no view opened");
+            EngineHost.Settle();
+            return EngineHost.OpenView();
+        }
+
+        protected static GameObject Find(string path)
+        {
+            var go = EngineHost.FindIn(EngineHost.OpenView(), path);
+            Assert.True(go != null, "no active " + path + " in " + EngineHost.OpenView()?.name);
+            return go;
+        }
+
+        /// <summary>Taps the object as the Player's tap does, then lets the screen settle.</summary>
+        protected static void Tap(string path)
+        {
+            Assert.True(UnityEngine.EventSystems.EventSystem.Tap(Find(path)), "the tap on " + path + " reached nothing");
+            EngineHost.RunFrame();
+            EngineHost.Settle();
+        }
+
+        protected static void Type(string path, string text)
+        {
+            Find(path).GetComponents<UnityEngine.UI.InputField>()[0].Type(text);
+            EngineHost.RunFrame();
+            EngineHost.Settle();
+        }
+
+        protected static string TextOf(string path) { return Find(path).GetComponents<UnityEngine.UI.Text>()[0].text; }
+
+        protected static string ViewName { get { return EngineHost.OpenView()?.name; } }
+
         /// <summary>Puts the server's master data where the master-data download would unpack it.</summary>
         protected void InstallMasterDb()
         {
