@@ -86,11 +86,10 @@ namespace UnityEngine
             owner.coroutines.Remove(this);
         }
 
-        /// <summary>Ends the coroutine; its iterators are disposed, so their finally blocks run.</summary>
+        /// <summary>Ends the coroutine. As in Unity its iterator is left as it is: started again, it goes on.</summary>
         internal void Stop()
         {
             done = true;
-            while (stack.Count > 0) (stack.Pop() as IDisposable)?.Dispose();
         }
     }
 }

@@ -75,7 +75,7 @@ namespace UnityEngine
         public static void Settle(float maxRealSeconds = 30f)
         {
             int quiet = 0;
-            RunUntil(() => (quiet = PendingNetwork == 0 ? quiet + 1 : 0) > 10, maxRealSeconds);
+            RunUntil(() => (quiet = PendingNetwork == 0 ? quiet + 1 : 0) > 30, maxRealSeconds);
         }
 
         /// <summary>The open view: the newest live, active root object made from a prefab.</summary>

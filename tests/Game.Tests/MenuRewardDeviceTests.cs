@@ -61,5 +61,49 @@ namespace Game.Tests
             Tap("buttonDevice");
             Assert.Equal("DeviceView", ViewName);
         }
+    
+
+        static void OpenDeviceView()
+        {
+            Tap("ButtonSettingAndHelp");
+            Tap("buttonDevice");
+            Assert.Equal("DeviceView", ViewName);
+        }
+
+        [Fact]
+        public void DeviceTransferSyncsIssuesACodeAndLoadsTheOtherDevicesData()
+        {
+            StartGame();
+            OpenDeviceView();
+            Tap("buttonSync");
+            Assert.Equal("同期が完了しました", TextOf("canvasLoadTitle"));
+            Tap("buttonExchange");
+            string code = TextOf("TextExId");
+            string firstUser = TextOf("TextUserId");
+            Assert.Equal(8, code.Length);
+            Tap("copyButton");
+            Assert.Equal(code, GUIUtility.systemCopyBuffer);
+
+            // another device: its own folder, its own new user
+            string second = System.IO.Path.Combine(PersistentPath, "second-device");
+            System.IO.Directory.CreateDirectory(second);
+            System.Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", second);
+            typeof(GameDataManager).GetField("token", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            StartGame();
+            OpenDeviceView();
+            Assert.NotEqual(firstUser, TextOf("TextUserId"));
+            Type("InputFieldExUserId", firstUser);
+            Type("InputFieldExId", "wrong");
+            Tap("buttonExLoad");
+            Assert.Equal("読込に失敗しました", TextOf("canvasLoadTitle"));
+            Type("InputFieldExId", code);
+            Tap("buttonExLoad");
+            Assert.Equal("読込が完了しました", TextOf("canvasLoadTitle"));
+            Assert.Equal(firstUser, UserManager.Instance.FindUser().userId);
+            Assert.Equal(4, UnitManager.Instance.FindUserUnits().Count);
+
+            Tap("buttonReturn");
+            Assert.Equal("MenuView", ViewName);
+        }
     }
 }

@@ -50,15 +50,7 @@ namespace HTTP
         {
             EngineHost.NetworkStarted();
             var task = Task.Run(Fetch);
-            try
-            {
-                while (!task.IsCompleted) yield return null;
-            }
-            finally
-            {
-                isDone = true;
-                EngineHost.NetworkFinished();
-            }
+            while (!task.IsCompleted) yield return null;
         }
 
         async Task Fetch()
@@ -90,6 +82,11 @@ namespace HTTP
             catch (Exception e)
             {
                 exception = e;
+            }
+            finally
+            {
+                isDone = true;
+                EngineHost.NetworkFinished();
             }
         }
     }
