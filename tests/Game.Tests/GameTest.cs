@@ -23,6 +23,7 @@ namespace Game.Tests
                 {
                     server = new GameServer.Server(Path.Combine(RepoRoot, "stubs/GameServer/data"));
                     server.Start(0).Wait();
+                    AppDomain.CurrentDomain.ProcessExit += (s, e) => server.Stop().Wait();
                     Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + server.Port);
                 }
                 return server;
@@ -120,6 +121,7 @@ namespace Game.Tests
         public virtual void Dispose()
         {
             EngineHost.Reset();
+            try { Directory.Delete(PersistentPath, true); } catch (IOException) { }
         }
     }
 }
