@@ -295,7 +295,7 @@ public class PartyOrganizationView : View
 		
 		user = SingletonMonoBehaviourFast<UserManager> .Instance.FindUser ();
 		questUnit = SingletonMonoBehaviourFast<UnitManager> .Instance.FindUnit (questUnitId);
-		var questType = questUnit.adventSortOrder != 0 ? UnitManager.ScoutType.Advent : UnitManager.ScoutType.Event;
+		var questType = questUnit.adventSortOrder != 0 ? UnitManager.ScoutType.Advent : UnitManager.ScoutType.Normal;
 		var questNo = SingletonMonoBehaviourFast<UnitManager> .Instance.GetQuestNo (questUnit.unitId.Value, questType);
 		var challengeLevelOffset = GameUtils.GetChallengeLevelOffset (questNo);
 		var unitId = questUnit.unitRarityId.Value;

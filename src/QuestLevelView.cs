@@ -130,10 +130,10 @@ public class QuestLevelView : View {
 		// AddListener runs on every Load, and OnResume calls Load again, so the return button
 		// gains one more handler on each open or resume.
 		buttonReturn.GetComponent<Button>().onClick.AddListener(() => {
-			UnitManager.ScoutType scoutType = UnitManager.ScoutType.NORMAL;
-			if(QuestUnit.adventSortOrder == 0) scoutType = UnitManager.ScoutType.NORMAL;
-			else scoutType = UnitManager.ScoutType.ADVENT;
-			if (scoutType == UnitManager.ScoutType.NORMAL) {
+			UnitManager.ScoutType scoutType = UnitManager.ScoutType.Normal;
+			if(QuestUnit.adventSortOrder == 0) scoutType = UnitManager.ScoutType.Normal;
+			else scoutType = UnitManager.ScoutType.Advent;
+			if (scoutType == UnitManager.ScoutType.Normal) {
 				// When parameters holds a second element that is true, the screen was opened from
 				// the gacha quest and returns to the gacha variant of QuestView.
 				if(parameters.Length > 1 && (bool) parameters[1]) {
@@ -195,8 +195,8 @@ public class QuestLevelView : View {
 					if(QuestUnit.adventSortOrder == 0) buttonLevel.isAdventQuest = false;
 					else buttonLevel.isAdventQuest = true;
 
-					UnitManager.ScoutType scoutType = (questUnit.adventSortOrder == 0) ? UnitManager.ScoutType.NORMAL
-						: UnitManager.ScoutType.ADVENT;
+					UnitManager.ScoutType scoutType = (questUnit.adventSortOrder == 0) ? UnitManager.ScoutType.Normal
+						: UnitManager.ScoutType.Advent;
 					int questNo = SingletonMonoBehaviourFast<UnitManager>.Instance.GetQuestNo((int)questUnit.unitId, scoutType);
 					buttonLevel.RequireFood = GameUtils.GetRequireFood(questNo, buttonLevel.Level, buttonLevel.isAdventQuest, (int)QuestUnit.unitRarityId);
 					// lvの0番目が1行1列になる

@@ -276,7 +276,7 @@ public class ScoutView : View
 
             SingletonMonoBehaviourFast<AudioManager>.Instance.StopIntroAndLoopBGM();
             //スカウトタイプによってBGMも変更する
-			if (scoutType == UnitManager.ScoutType.Gold)
+			if (scoutType == UnitManager.ScoutType.Normal)
 			{
 				SingletonMonoBehaviourFast<AudioManager>.Instance.PlayBGMLoop("bgm_gold_scout");
 			}
