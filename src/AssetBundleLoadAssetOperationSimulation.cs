@@ -26,4 +26,9 @@ public class AssetBundleLoadAssetOperationSimulation : AssetBundleLoadAssetOpera
     {
         return true;
     }
+
+    public override T GetAsset<T>()
+    {
+        return m_SimulatedObject as T;
+    }
 }

@@ -793,7 +793,7 @@ public partial class BattleTrainingView : View
         }
 
         // Every combo that is not a Player combo counts toward the enemy totals.
-        if (utype == BattleUnit.BattleUnitType.Player)
+        if (utype == BattleUnit.BattleUnitType.Party)
         {
             SumComboNumber = SumComboNumber + 1;
             if (comboCount > MaxComboNumber)

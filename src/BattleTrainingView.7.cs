@@ -4,53 +4,15 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using Model;
 
-public class BattleTrainingView : View
+public partial class BattleTrainingView : View
 {
-    private GameObject holdTile = null;
-    private string holdTacticTileName = "";
-    private string prevTacticTileName = "";
 
-    private float pressedTimer = 0;
-    private bool isPressed = false;
-    private bool isLongPressed = false;
-    IEnumerator PressedTimerCoroutine = null;
-    private bool isDuringFlick = false;
-    private Dictionary<GameObject, List<GameObject>> clashedPartyUnits = null;
 
-    private GameObject holdUnit = null;
-    public int DropGold{ get; set; }
-    public int DropMedal{ get; set; }
 
-    private Material linkedMaterial = null;
-    private int questLevel = 0;
-    private bool isTutorial = false;
-    private GameObject tacticUnit = null;
-    private Dictionary<string, GameObject> partyUnits;
-    private Dictionary<string, GameObject> enemyUnits;
-    private Dictionary<string, List<GameObject>> partyUnitsRanges = null;
-    private Dictionary<string, List<GameObject>> enemyUnitsRanges = null;
-    private Dictionary<string, GameObject> partyUnitsTargetMark = null;
-    private Dictionary<string, GameObject> enemyUnitsTargetMark = null;
-    private Dictionary<string, GameObject> partyUnitsTargetMarkNum = null;
-    private Dictionary<string, GameObject> enemyUnitsTargetMarkNum = null;
-    private Dictionary<string, GameObject> unitObjects = null;
-    private Dictionary<string, GameObject> unitBases = null;
 
-    private readonly Color startLineColorOfParty = new Color32(0, 255, 255, 255);
-    private readonly Color endLineColorOfParty = new Color32(0, 255, 255, 0);
-    private readonly Color startLineColorOfEnemy = new Color32(255, 0, 200, 255);
-    private readonly Color endLineColorOfEnemy = new Color32(255, 0, 200, 0);
 
-    private readonly string noLinkedPartyTile = "no_linked_party_tile";
-    private readonly string spriteTile6 = "sprite_tile_6";
-    private readonly string linkedPartyTile = "linked_party_tile";
 
-    private Dictionary<string, bool[]> linkedMarks = null;
-    private Dictionary<string, bool> targetMarks = null;
-    private Color partyLinkedUnitBaseColor;
 
-    private List<string> tacticBattlePartyUnitIds = null;
-    private List<string> tacticBattleEnemyUnitIds = null;
 
 
     /// <summary>

@@ -515,7 +515,7 @@ public partial class BattleTrainingView : View
 
         // Each tutorial step accepts only one specific unit; a tap on any other unit returns early
         // so the player cannot leave the scripted step.
-        if (training == BattleTrainingView.Training.ROTATE)
+        if (training == BattleTrainingView.Training.ROTATE1)
         {
             if (!IsPartyInTile(touchedCollider.gameObject))
             {

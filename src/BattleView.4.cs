@@ -93,7 +93,7 @@ public partial class BattleView : View
                 foreach (GameObject otherUnit in otherUnits.Values)
                 {
                     StartCoroutine(Attack(myUnits[battleUnitId], otherUnit, attack));
-                    StartCoroutine(MoveUpDamage(otherUnit.transform.position, attack, 0.6f, Color.yellow, Color.black, isMoveCamera : true));
+                    StartCoroutine(MoveUpDamage(otherUnit.transform.position, attack, 0.6f, Color.yellow, Color.black, isRand : true));
                 }
 
                 yield return new WaitForSeconds(0.2f);
@@ -598,7 +598,7 @@ public partial class BattleView : View
                         AudioManager.Instance.PlaySE("se_status_up");
                     }
                     effectText = "↑ATK" + effectNum + "%";
-                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 1f, Color.red, Color.black, isMoveCamera : false));
+                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 1f, Color.red, Color.black, isRand : false));
                     // Rounded up after each change. With 15% and an attack of 101 this gives
                     // ceil(116.15) = 117, and a debuff gives ceil(85.85) = 86.
                     battleUnit.Unit.Attack = Mathf.Ceil(battleUnit.Unit.Attack * (1 + (float)effectNum / 100));
@@ -610,7 +610,7 @@ public partial class BattleView : View
                         AudioManager.Instance.PlaySE("se_status_down");
                     }
                     effectText = "↓ATK" + effectNum + "%";
-                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 1f, Color.gray, Color.black, isMoveCamera: false));
+                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 1f, Color.gray, Color.black, isRand: false));
                     battleUnit.Unit.Attack = Mathf.Ceil(battleUnit.Unit.Attack * (((float)100 - effectNum) / 100));
                 }
                 // The id and text are recorded even when the direction matches neither branch,
@@ -642,7 +642,7 @@ public partial class BattleView : View
                         AudioManager.Instance.PlaySE("se_status_up");
                     }
                     effectText = "↑ATK" + effectNum + "%";
-                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 1f, Color.red, Color.black, isMoveCamera: false));
+                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 1f, Color.red, Color.black, isRand: false));
                     battleUnit.Unit.Attack = Mathf.Ceil(battleUnit.Unit.Attack * (1 + (float)effectNum / 100));
                 }
                 else if (myBattleUnit.Unit.Tactic.TacticOffsetDirection == 2)
@@ -652,7 +652,7 @@ public partial class BattleView : View
                         AudioManager.Instance.PlaySE("se_status_down");
                     }
                     effectText = "↓ATK" + effectNum + "%";
-                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 1f, Color.gray, Color.black, isMoveCamera: false));
+                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 1f, Color.gray, Color.black, isRand: false));
                     battleUnit.Unit.Attack = Mathf.Ceil(battleUnit.Unit.Attack * (((float)100 - effectNum) / 100));
                 }
                 battleUnit.tacticBattleUnitIds.Add(myBattleUnit.BattleUnitId);
@@ -701,7 +701,7 @@ public partial class BattleView : View
                         AudioManager.Instance.PlaySE("se_status_up");
                     }
                     effectText = "↑全属性" + effectNum + "%";
-                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 0.8f, Color.white, Color.black, isMoveCamera: false));
+                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 0.8f, Color.white, Color.black, isRand: false));
                     battleUnit.UpdateAllAttributionOffset(1 + (float)effectNum / 100);
                 }
                 else if (myBattleUnit.Unit.Tactic.TacticOffsetDirection == 2 || myBattleUnit.Unit.Tactic.TacticOffsetDirection == 3)
@@ -711,7 +711,7 @@ public partial class BattleView : View
                         AudioManager.Instance.PlaySE("se_status_down");
                     }
                     effectText = "↓全属性" + effectNum + "%";
-                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 0.8f, Color.black, Color.white, isMoveCamera : false));
+                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 0.8f, Color.black, Color.white, isRand : false));
                     battleUnit.UpdateAllAttributionOffset(((float)100 - effectNum) / 100);
                 }
                 battleUnit.tacticBattleUnitIds.Add(myBattleUnit.BattleUnitId);
@@ -738,7 +738,7 @@ public partial class BattleView : View
                         AudioManager.Instance.PlaySE("se_status_up");
                     }
                     effectText = "↑全属性" + effectNum + "%";
-                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 0.8f, Color.white, Color.black, isMoveCamera: false));
+                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 0.8f, Color.white, Color.black, isRand: false));
                     battleUnit.UpdateAllAttributionOffset(1 + (float)effectNum / 100);
                 }
                 else if (myBattleUnit.Unit.Tactic.TacticOffsetDirection == 2)
@@ -748,7 +748,7 @@ public partial class BattleView : View
                         AudioManager.Instance.PlaySE("se_status_down");
                     }
                     effectText = "↓全属性" + effectNum + "%";
-                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 0.8f, Color.black, Color.white, isMoveCamera : false));
+                    StartCoroutine(MoveUpDamage(go.transform.position, effectText, 0.8f, Color.black, Color.white, isRand : false));
                     battleUnit.UpdateAllAttributionOffset(((float)100 - effectNum) / 100);
                 }
                 battleUnit.tacticBattleUnitIds.Add(myBattleUnit.BattleUnitId);

@@ -7,64 +7,12 @@ using UnityEngine.UI;
 
 public partial class BattleView : View
 {
-  GameObject holdTile;
-  float pressedTimer = 0;
-  bool isPressed = false;
-  bool isLongPressed = false;
-  IEnumerator PressedTimerCoroutine;
-  bool isDuringFlick = false;
-  public GameObject BoxTurn;
-  public GameObject BoxCombo;
-  int comboCount = 0;
-  GameObject frontCanvas;
-  GameObject holdUnit;
-  bool isFree;
-  bool isBoost;
-  int comboTotalNum = 0;
-  Animator animCombo;
-  Animator animTurn;
-  GameObject ComboL;
-  GameObject ComboC;
-  GameObject ComboR;
-  GameObject ComboC_2_0;
-  GameObject ComboC_2_1;
-  GameObject TurnL;
-  GameObject TurnC;
-  GameObject TurnR;
-  GameObject TurnC_2_0;
-  GameObject TurnC_2_1;
 
-  int questLevel;
-  bool isTutorial;
-  int maxDropMedal;
 
-  public int MaxComboNumber { get; set; }
-  public int MaxEnemyComboNumber { get; set; }
-  public int SumComboNumber { get; set; }
-  public int SumEnemyComboNumber { get; set; }
-  public int DropGold { get; set; }
-  public int DropMedal { get; set; }
 
-  Dictionary<string, GameObject> partyUnits = new Dictionary<string, GameObject> ();
-  Dictionary<string, GameObject> enemyUnits = new Dictionary<string, GameObject> ();
-  Dictionary<string, List<GameObject>> partyUnitsRanges = new Dictionary<string, List<GameObject>> ();
-  Dictionary<string, List<GameObject>> enemyUnitsRanges = new Dictionary<string, List<GameObject>> ();
-  Dictionary<string, GameObject> partyUnitsTargetMark = new Dictionary<string, GameObject> ();
-  Dictionary<string, GameObject> enemyUnitsTargetMark = new Dictionary<string, GameObject> ();
-  Dictionary<string, GameObject> partyUnitsTargetMarkNum = new Dictionary<string, GameObject> ();
-  Dictionary<string, GameObject> enemyUnitsTargetMarkNum = new Dictionary<string, GameObject> ();
 
-  Dictionary<string, GameObject> unitObjects = new Dictionary<string, GameObject> ();
-  Dictionary<string, GameObject> unitBases = new Dictionary<string, GameObject> ();
-  readonly float z = 0;
-  readonly string spritesRootPath = "Sprites/Numbers";
-  readonly string pathPrefabDamage = "Prefabs/UI/Damage";
 
-  Dictionary<string, bool[]> linkedMarks;
-  Dictionary<string, bool> targetMarks;
 
-  List<string> tacticBattlePartyUnitIds;
-  List<string> tacticBattleEnemyUnitIds;
 
   /// <summary>
   /// Shows the turn counter with digit sprites named "w_" plus the digit; a turn of zero or less

@@ -458,7 +458,6 @@ public partial class BattleView : View
 	/// <summary>
 	/// スキル発動待ち残りターン数
 	/// </summary>
-	int remainingTurnNumber;
 
 	public int RemainingTurnNumber
 	{
@@ -478,7 +477,6 @@ public partial class BattleView : View
 		}
 	}
 
-	int maxComboNumber = 0;
 
 	public int MaxComboNumber
 	{
@@ -490,7 +488,6 @@ public partial class BattleView : View
         }
 	}
 
-	int maxEnemyComboNumber = 0;
 
 	public int MaxEnemyComboNumber
 	{
@@ -502,7 +499,6 @@ public partial class BattleView : View
         }
 	}
 
-	int sumComboNumber = 0;
 
 	public int SumComboNumber
 	{
@@ -518,7 +514,6 @@ public partial class BattleView : View
         }
 	}
 
-	int sumEnemyComboNumber = 0;
 
 	public int SumEnemyComboNumber
 	{
@@ -532,7 +527,6 @@ public partial class BattleView : View
         }
 	}
 
-	int diffComboNumber = 0;
 
 	public int DiffComboNumber
 	{
@@ -559,7 +553,6 @@ public partial class BattleView : View
 		}
 	}
 
-	int diffEnemyComboNumber = 0;
 
 	public int DiffEnemyComboNumber
 	{
@@ -607,7 +600,6 @@ public partial class BattleView : View
 		}
 	}
 
-	string gutsUpEffectName;
 
 	private string GutsUpEffectName
 	{
@@ -619,7 +611,6 @@ public partial class BattleView : View
 		}
 	}
 
-	string gutsUpEffectSubName;
 
 	private string GutsUpEffectSubName
 	{
@@ -631,7 +622,6 @@ public partial class BattleView : View
 		}
 	}
 
-	private string tacticTypeName;
 
 	private string TacticTypeName
 	{
@@ -643,7 +633,6 @@ public partial class BattleView : View
 		}
 	}
 
-	private string tacticAttackTypeName;
 
 	private string TacticAttackTypeName
 	{
@@ -956,7 +945,6 @@ public partial class BattleView : View
 		}
 	}
 
-	int tacticNum = 0;
 
 	int TacticNum
 	{

@@ -8,6 +8,15 @@ using UnityEngine.UI;
 /// </summary>
 public class TipManager : SingletonMonoBehaviourFast<TipManager>
 {
+    /// <summary>
+    /// 遊び方(TipType)の番号
+    /// </summary>
+    public static class TipNumber
+    {
+        public const int BATTLE = 4;
+        public const int BATTLESKILL = 5;
+    }
+
     private GenericDao<Tip> tipDao = new GenericDao<Tip>();
     private GenericDao<TipType> tipTypeDao = new GenericDao<TipType>();
 

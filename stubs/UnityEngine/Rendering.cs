@@ -48,6 +48,10 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public Material material { get; set; }
+        public Material[] materials { get; set; } = new Material[0];
+        public bool useLightProbes { get; set; }
+        public bool receiveShadows { get; set; }
+        public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingOrder { get; set; }
     }
@@ -62,6 +66,7 @@ namespace UnityEngine
     {
         readonly Dictionary<int, Vector3> positions = new Dictionary<int, Vector3>();
         public int positionCount { get; set; }
+        public bool useWorldSpace { get; set; } = true;
         public void SetVertexCount(int count) { positionCount = count; }
         public void SetPosition(int index, Vector3 position) { positions[index] = position; }
         public Vector3 GetPosition(int index) { return positions.TryGetValue(index, out var p) ? p : Vector3.zero; }
@@ -169,4 +174,9 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) { return false; }
         public static bool GetKey(KeyCode key) { return false; }
     }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 }
