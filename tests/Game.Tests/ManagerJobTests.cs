@@ -28,7 +28,7 @@ namespace Game.Tests
             _ = Server;
             Run(AppDataManager.Instance.GetAppDataInfo());
             Assert.Equal(1, PlayerPrefs.GetInt("DBVERSION", 0));
-            Assert.Equal(15, UnitManager.Instance.FindUnitIds().Count);
+            Assert.Equal(16, UnitManager.Instance.FindUnitIds().Count);
 
             File.Delete(Path.Combine(PersistentPath, "master.db.7z"));
             Run(AppDataManager.Instance.GetAppDataInfo());

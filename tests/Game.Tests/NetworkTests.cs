@@ -71,7 +71,7 @@ namespace Game.Tests
             string archive = Path.Combine(PersistentPath, "master.db.7z");
             File.WriteAllBytes(archive, got.bytes);
             Assert.Equal(1, lzma.doDecompress7zip(archive, PersistentPath + "/", true, true, null));
-            Assert.Equal(15, new GenericDao<Entity.Unit>().Count(DBManager.Instance.MasterDb));
+            Assert.Equal(16, new GenericDao<Entity.Unit>().Count(DBManager.Instance.MasterDb));
         }
 
         [Fact]

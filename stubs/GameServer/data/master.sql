@@ -62,7 +62,9 @@ INSERT INTO Unit VALUES
   (12, 2, 2, 1, 0, 160, 32, 0, 0, 0, 0),
   (13, 3, 3, 2, 0, 210, 42, 0, 0, 0, 0),
   (14, 4, 4, 3, 0, 270, 54, 0, 0, 0, 0),
-  (15, 5, 5, 1, 0, 340, 68, 0, 0, 0, 0);
+  (15, 5, 5, 1, 0, 340, 68, 0, 0, 0, 0),
+  -- the training quest's unit (BattleTrainingTypeView)
+  (5550, 5, 1, 1, 0, 60, 10, 0, 0, 0, 0);
 
 CREATE TABLE QuestMaxLevel (questMaxLevel integer);
 INSERT INTO QuestMaxLevel VALUES (10);
