@@ -6,15 +6,6 @@ using Model;
 
 public partial class BattleTrainingView : View
 {
-
-
-
-
-
-
-
-
-
     /// <summary>
     /// Applies atk to the target's Hp and resizes its health bar to the share of Hp left. For
     /// example, Hp 30 against a CalcBattleHp of 120 gives a bar size of 0.25. It only acts when the

@@ -7,13 +7,6 @@ using UnityEngine.UI;
 
 public partial class BattleView : View
 {
-
-
-
-
-
-
-
   /// <summary>
   /// Shows the turn counter with digit sprites named "w_" plus the digit; a turn of zero or less
   /// hides the box and stops its animator.
