@@ -4,6 +4,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Threading;
 
 namespace UnityEngine
@@ -19,8 +21,27 @@ namespace UnityEngine
         public static void NetworkStarted() { Interlocked.Increment(ref pendingNetwork); }
         public static void NetworkFinished() { Interlocked.Decrement(ref pendingNetwork); }
 
+        static readonly Dictionary<string, HttpClient> httpClients = new Dictionary<string, HttpClient>();
+
+        /// <summary>
+        /// The HttpClient that WWW and the HTTP plug-in's replacement send through. The proxy setting http_proxy
+        /// is read at each call, so the game reaches the game server stand-in where the host points it.
+        /// </summary>
+        public static HttpClient Http()
+        {
+            string proxy = Environment.GetEnvironmentVariable("http_proxy") ?? "";
+            lock (httpClients)
+            {
+                if (!httpClients.TryGetValue(proxy, out var client))
+                {
+                    var handler = new HttpClientHandler { UseProxy = proxy != "", Proxy = proxy != "" ? new WebProxy(proxy) : null };
+                    client = httpClients[proxy] = new HttpClient(handler) { Timeout = Timeout.InfiniteTimeSpan };
+                }
+                return client;
+            }
+        }
+
         internal static void ScheduleDestroy(Object obj, float at) { destroyQueue.Add((obj, at)); }
-        internal static void OnComponentAdded(Component c) { Resources.FillSerializedReferences(c); }
 
         /// <summary>Runs one frame: Start, Update, due Invokes, coroutines, LateUpdate, then the destroys that are due.</summary>
         public static void RunFrame()

@@ -48,17 +48,16 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
-            if (active == value) return;
+            if (active != value) ChangeActivation(() => active = value);
+        }
+
+        /// <summary>Makes a change to the hierarchy, then sends OnDisable/OnEnable (and a first Awake) to the objects it turned off or on.</summary>
+        internal void ChangeActivation(Action change)
+        {
             var before = Subtree().Where(g => g.activeInHierarchy).ToList();
-            active = value;
-            if (value)
-            {
-                foreach (var g in Subtree().Where(g => g.activeInHierarchy && !before.Contains(g)).ToList()) g.OnBecameActive();
-            }
-            else
-            {
-                foreach (var g in before) g.OnBecameInactive();
-            }
+            change();
+            foreach (var g in before) if (!g.activeInHierarchy) g.OnBecameInactive();
+            foreach (var g in Subtree().Where(g => g.activeInHierarchy && !before.Contains(g)).ToList()) g.OnBecameActive();
         }
 
         internal void OnBecameActive()
@@ -90,7 +89,7 @@ namespace UnityEngine
                 foreach (var r in required.types) if (GetComponent(r) == null) AddComponent(r);
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
-            EngineHost.OnComponentAdded(c);
+            Resources.FillSerializedReferences(c);
             if (activeInHierarchy) c.Activate();
             return c;
         }

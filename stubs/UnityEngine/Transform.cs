@@ -36,12 +36,11 @@ namespace UnityEngine
         {
             if (p == parentTransform) return;
             var world = position;
-            bool wasActive = gameObject.activeInHierarchy;
-            SetParentRaw(p);
-            if (worldPositionStays) position = world;
-            bool isActive = gameObject.activeInHierarchy;
-            if (!wasActive && isActive) foreach (var g in gameObject.Subtree().Where(g => g.activeInHierarchy).ToList()) g.OnBecameActive();
-            if (wasActive && !isActive) foreach (var g in gameObject.Subtree().Where(g => g.activeSelf).ToList()) g.OnBecameInactive();
+            gameObject.ChangeActivation(() =>
+            {
+                SetParentRaw(p);
+                if (worldPositionStays) position = world;
+            });
         }
         internal void SetParentRaw(Transform p)
         {

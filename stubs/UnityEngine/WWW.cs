@@ -1,8 +1,6 @@
-// Stand-in for Unity's WWW download, handing on to HttpClient (with the http_proxy setting); it can be
+// Stand-in for Unity's WWW download, handing on to HttpClient (EngineHost.Http, with the http_proxy setting); it can be
 // yielded from a coroutine and is done when the whole answer is in.
 using System;
-using System.Net;
-using System.Net.Http;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -32,14 +30,9 @@ namespace UnityEngine
         {
             try
             {
-                string proxy = Environment.GetEnvironmentVariable("http_proxy");
-                var handler = new HttpClientHandler { UseProxy = !string.IsNullOrEmpty(proxy), Proxy = string.IsNullOrEmpty(proxy) ? null : new WebProxy(proxy) };
-                using (var client = new HttpClient(handler))
-                {
-                    var answer = await client.GetAsync(url);
-                    if (answer.IsSuccessStatusCode) data = await answer.Content.ReadAsByteArrayAsync();
-                    else error = (int)answer.StatusCode + " " + answer.ReasonPhrase;
-                }
+                var answer = await EngineHost.Http().GetAsync(url);
+                if (answer.IsSuccessStatusCode) data = await answer.Content.ReadAsByteArrayAsync();
+                else error = (int)answer.StatusCode + " " + answer.ReasonPhrase;
             }
             catch (Exception e)
             {

@@ -1,10 +1,9 @@
-// Replacement of the UnityHTTP-style HTTP.Request, handing on to HttpClient. The proxy setting
-// (http_proxy) is read at each request; timeout is in seconds and ends in a System.TimeoutException.
+// Replacement of the UnityHTTP-style HTTP.Request, handing on to HttpClient (EngineHost.Http, which reads
+// the proxy setting http_proxy at each request); timeout is in seconds and ends in a System.TimeoutException.
 // Send() can be yielded from a coroutine and is done when the response is in.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -13,8 +12,6 @@ namespace HTTP
 {
     public class Request
     {
-        static readonly Dictionary<string, HttpClient> clients = new Dictionary<string, HttpClient>();
-
         public string method;
         public Uri uri;
         public byte[] bytes;
@@ -30,20 +27,6 @@ namespace HTTP
             this.method = method;
             this.uri = new Uri(uri);
             this.bytes = bytes;
-        }
-
-        static HttpClient Client()
-        {
-            string proxy = Environment.GetEnvironmentVariable("http_proxy") ?? "";
-            lock (clients)
-            {
-                if (!clients.TryGetValue(proxy, out var client))
-                {
-                    var handler = new HttpClientHandler { UseProxy = proxy != "", Proxy = proxy != "" ? new WebProxy(proxy) : null };
-                    client = clients[proxy] = new HttpClient(handler) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
-                }
-                return client;
-            }
         }
 
         public IEnumerator Send()
@@ -70,7 +53,7 @@ namespace HTTP
                 var cancel = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(timeout));
                 try
                 {
-                    var answer = await Client().SendAsync(message, cancel.Token);
+                    var answer = await EngineHost.Http().SendAsync(message, cancel.Token);
                     var body = await answer.Content.ReadAsByteArrayAsync(cancel.Token);
                     response = new Response { status = (int)answer.StatusCode, bytes = body };
                 }
