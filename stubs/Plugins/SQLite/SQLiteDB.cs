@@ -5,12 +5,9 @@ public class SQLiteDB
 {
     internal SqliteConnection Connection { get; private set; }
 
-    public string Path { get; private set; }
-
     public void Open(string path)
     {
         Close();
-        Path = path;
         Connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = path, Pooling = false }.ToString());
         Connection.Open();
     }

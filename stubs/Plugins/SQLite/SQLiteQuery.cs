@@ -62,7 +62,6 @@ public class SQLiteQuery
     }
 
     public int GetInteger(string column) { return IsNULL(column) ? 0 : reader.GetInt32(reader.GetOrdinal(column)); }
-    public double GetDouble(string column) { return IsNULL(column) ? 0 : reader.GetDouble(reader.GetOrdinal(column)); }
     public string GetString(string column) { return IsNULL(column) ? null : reader.GetString(reader.GetOrdinal(column)); }
 
     public void Release()
