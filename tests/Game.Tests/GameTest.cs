@@ -36,7 +36,22 @@ namespace Game.Tests
             Directory.CreateDirectory(PersistentPath);
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", PersistentPath);
             EngineHost.Reset();
+            ForgetCachedToken();
+        }
+
+        /// <summary>Drops the token GameDataManager keeps in memory, as a restart of the app does.</summary>
+        protected static void ForgetCachedToken()
+        {
             typeof(GameDataManager).GetField("token", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        }
+
+        /// <summary>Another device: a persistent folder of its own and no token in memory.</summary>
+        protected void SwitchDevice(string folder)
+        {
+            string path = Path.Combine(PersistentPath, folder);
+            Directory.CreateDirectory(path);
+            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", path);
+            ForgetCachedToken();
         }
 
         class Runner : MonoBehaviour { }

@@ -10,18 +10,6 @@ namespace Game.Tests
     /// <summary>The managers' jobs, each against the server stand-in and a fresh persistent folder.</summary>
     public class ManagerJobTests : GameTest
     {
-        /// <summary>The first run as the start does it: master data, user, login, default party.</summary>
-        void FirstRun()
-        {
-            _ = Server;
-            Run(AppDataManager.Instance.GetAppDataInfo());
-            UserManager.Instance.FindUser();
-            UserManager.Instance.InitUserData();
-            Run(UserManager.Instance.Login());
-            UnitManager.Instance.SyncUserUnits();
-            EngineHost.Settle();
-        }
-
         [Fact]
         public void MasterDataIsDownloadedOnceForEachVersion()
         {
@@ -38,7 +26,7 @@ namespace Game.Tests
         [Fact]
         public void FirstRunCreatesTheUserThePresentAndTheDefaultParty()
         {
-            FirstRun();
+            StartGame();
             var user = UserManager.Instance.FindUser();
             Assert.Equal(UserManager.Instance.FindUserKey().userId, user.userId);
             Assert.Equal(1, UserManager.Instance.FindUserKey().sync);
@@ -56,7 +44,7 @@ namespace Game.Tests
         [Fact]
         public void PushUserAllSendsEveryUnsentPartAndMarksItSynced()
         {
-            FirstRun();
+            StartGame();
             UserManager.Instance.SaveUserReward(new UserReward { userId = UserManager.Instance.FindUser().userId, rewardId = "r", itemId = 5, itemNum = 10, removed = 0, sync = 0 });
             UserManager.Instance.PutUserQuest(5, 1);
             Assert.Equal(4, Run(UserManager.Instance.PushUserAll()));
@@ -68,16 +56,15 @@ namespace Game.Tests
         [Fact]
         public void DeviceTransferBringsTheFirstDevicesUserAndUnits()
         {
-            FirstRun();
+            StartGame();
             var first = UserManager.Instance.FindUser().userId;
             var firstUnits = UnitManager.Instance.FindUserUnits().Select(u => u.unitId).OrderBy(i => i).ToList();
             Assert.Equal(4, Run(UserManager.Instance.PushUserAll()));
             var exchange = JsonMapper.ToObject<ResponseItem<UserDeviceExchange>>(((HTTP.Request)Run(UserManager.Instance.CreateExId())).response.Text).item;
 
             // a fresh device
-            EngineHost.Reset();
-            Environment("second-device");
-            FirstRun();
+            SwitchDevice("second-device");
+            StartGame();
             Assert.NotEqual(first, UserManager.Instance.FindUser().userId);
             var wrong = (HTTP.Request)Run(UserManager.Instance.LoadUserDataFromExUserIdAndExId(first, "wrong"));
             Assert.NotEqual(200, wrong.response.status);
@@ -90,18 +77,10 @@ namespace Game.Tests
             Assert.Equal(firstUnits, UnitManager.Instance.FindUserUnits().Select(u => u.unitId).OrderBy(i => i).ToList());
         }
 
-        void Environment(string folder)
-        {
-            string path = Path.Combine(PersistentPath, folder);
-            Directory.CreateDirectory(path);
-            System.Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", path);
-            typeof(GameDataManager).GetField("token", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-        }
-
         [Fact]
         public void NoticesAndRewardsKeepOnlyWhatIsDistributedAndNotEnded()
         {
-            FirstRun();
+            StartGame();
             Run(AppDataManager.Instance.GetNotices());
             Assert.Equal(new int?[] { 1 }, UserManager.Instance.FindUserNoticeOrderByDistTimeDescWithLimit(10).Select(n => n.noticeId).ToArray());
             Run(AppDataManager.Instance.GetCommonRewards());
@@ -120,7 +99,7 @@ namespace Game.Tests
         [Fact]
         public void QuestClearGivesFirstClearAndComboRewardsOnce()
         {
-            FirstRun();
+            StartGame();
             var first = UserManager.Instance.GetBattleReward(3, 5, 30);
             Assert.Contains(first, r => r.itemId == (int)Const.ITEM_ID.SMEDAL && r.itemNum == 40);
             Assert.Contains(first, r => r.itemId == (int)Const.ITEM_ID.GOLD);
@@ -134,7 +113,7 @@ namespace Game.Tests
         [Fact]
         public void LevelUpsPayWithRubiesWhenGoldIsShort()
         {
-            FirstRun();
+            StartGame();
             var user = UserManager.Instance.FindUser();
             user.gold = 0;
             user.ruby = 1000;
@@ -163,7 +142,7 @@ namespace Game.Tests
         [Fact]
         public void GachaGivesNewUnitsAndTurnsDuplicatesIntoArousal()
         {
-            FirstRun();
+            StartGame();
             var user = UserManager.Instance.FindUser();
             user.ruby = 100;
             var results = UnitManager.Instance.GetCharaFromGacha(1, 3);
@@ -181,7 +160,7 @@ namespace Game.Tests
         [Fact]
         public void QuestAndTrainingBattlesGetTheirModelUnits()
         {
-            FirstRun();
+            StartGame();
             var quest = UnitManager.Instance.CreateQuestUnits(6, 5, 3, 2, 3, false);
             Assert.Equal(2, quest.Count);
             Assert.All(quest.Values, wave => Assert.Equal(3, wave.Count));
@@ -194,8 +173,7 @@ namespace Game.Tests
         [Fact]
         public void PushRegistrationAndAdRewardsRun()
         {
-            FirstRun();
-            NotificationManager.Instance.enabled = true;
+            StartGame();
             EngineHost.RunFor(1);
             EngineHost.Settle();
             Assert.NotEqual("0", PlayerPrefs.GetString("REGISTRATION_ID", "0"));

@@ -85,10 +85,7 @@ namespace Game.Tests
             Assert.Equal(code, GUIUtility.systemCopyBuffer);
 
             // another device: its own folder, its own new user
-            string second = System.IO.Path.Combine(PersistentPath, "second-device");
-            System.IO.Directory.CreateDirectory(second);
-            System.Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", second);
-            typeof(GameDataManager).GetField("token", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            SwitchDevice("second-device");
             StartGame();
             OpenDeviceView();
             Assert.NotEqual(firstUser, TextOf("TextUserId"));
