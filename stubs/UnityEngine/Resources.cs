@@ -14,7 +14,7 @@ namespace UnityEngine
     public static class Resources
     {
         static GameObject prefabRoot;
-        static bool scriptsLoaded;
+        static System.Collections.Generic.Dictionary<string, Type> scripts;
         static readonly System.Collections.Generic.Dictionary<(string, Type), Object> loaded = new System.Collections.Generic.Dictionary<(string, Type), Object>();
 
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
@@ -50,16 +50,18 @@ namespace UnityEngine
 
         internal static Type FindScript(string className)
         {
-            if (!scriptsLoaded)
+            if (scripts == null)
             {
                 // as the player does, every assembly beside the program is loaded, so the game's scripts are found
-                scriptsLoaded = true;
                 foreach (var file in System.IO.Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
                     try { Assembly.LoadFrom(file); } catch (Exception e) when (e is BadImageFormatException || e is System.IO.IOException) { }
+                scripts = new System.Collections.Generic.Dictionary<string, Type>();
+                foreach (var t in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                    .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                    .Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType))
+                    scripts.TryAdd(t.Name, t);
             }
-            return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
-                .FirstOrDefault(t => t.Name == className && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType);
+            return scripts.TryGetValue(className, out var script) ? script : null;
         }
 
         internal static void FillSerializedReferences(Component c)
