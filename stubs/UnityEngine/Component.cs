@@ -45,12 +45,10 @@ namespace UnityEngine
                     var v = f.GetValue(this);
                     if (v == null || f.FieldType.IsValueType || v is string || v is Object) continue;
                     var type = v.GetType();
-                    if (type.Namespace == "UnityEngine.Events" || type.BaseType?.Namespace == "UnityEngine.Events")
+                    if (v is Events.UnityEventBase)
                         f.SetValue(c, Activator.CreateInstance(type, true));
-                    else if (v is IList || v is IDictionary)
-                        if (type.GetConstructor(new[] { type }) is var copy && copy != null) f.SetValue(c, copy.Invoke(new[] { v }));
-                        else if (type.IsGenericType && type.GetGenericArguments().Length == 1)
-                            f.SetValue(c, Activator.CreateInstance(type, v));
+                    else if ((v is IList || v is IDictionary) && type.IsGenericType)
+                        f.SetValue(c, Activator.CreateInstance(type, v));
                 }
             return c;
         }
