@@ -766,6 +766,8 @@ public class UnitManager : SingletonMonoBehaviourFast<UnitManager>
             userUnit.unitId = units[i].unitId;
             userUnit.userId = user.userId;
             userUnit.userUnitName = units[i].unitTypeName;
+            userUnit.leader = 0;
+            userUnit.nurture = 0;
             userUnit.level = 1;
             userUnit.arousal = 0;
             userUnit.evolution = 0;
@@ -779,7 +781,7 @@ public class UnitManager : SingletonMonoBehaviourFast<UnitManager>
             userUnits.Add(userUnit);
         }
         // The leader and nurture flags are set on random picks, which may or may not be the same
-        // unit; an empty default set throws here.
+        // unit; an empty default set throws here. The others keep 0, which the leader = 0 queries read.
         userUnits[GameUtils.Rand.Next(0, userUnits.Count)].leader = 1;
         userUnits[GameUtils.Rand.Next(0, userUnits.Count)].nurture = 1;
         return userUnits;

@@ -136,7 +136,7 @@ namespace UnityEngine
         {
             var host = OpenView();
             if (host == null) return null;
-            var made = new GameObject(name ?? tag) { isPlaceholder = true };
+            var made = new GameObject(name ?? tag, host.transform.GetType()) { isPlaceholder = true };
             if (tag != null) made.tag = tag;
             made.transform.SetParent(host.transform, false);
             return made;

@@ -3,6 +3,10 @@
 // named after the last path segment; a placeholder GameObject (a prefab) carries the game's MonoBehaviour
 // class named like the segment (trailing digits dropped), when there is one. A component on a placeholder
 // gets its null serialized references filled with blank child placeholders named after the field.
+// Prefab outlines: where the game's code enumerates, counts or indexes a prefab's children, or reads their
+// positions or sizes, the prefab is built from Resources/<path>.txt beside the game's assembly (copied from
+// src/Resources/): one line a child, two spaces of indent a level, its name, then its components (Unity's or
+// the game's), tag=, layer=, pos=x,y, size=w,h. The parts it builds are placeholders too.
 using System;
 using System.Collections;
 using System.Linq;
@@ -30,22 +34,48 @@ namespace UnityEngine
         static Object MakeAsset(string path, Type type)
         {
             string name = path.Substring(path.LastIndexOf('/') + 1);
-            if (type == typeof(GameObject) || type == typeof(Object)) return MakePrefab(name);
+            if (type == typeof(GameObject) || type == typeof(Object)) return MakePrefab(path, name);
             var asset = (Object)Activator.CreateInstance(type, true);
             asset.name = name;
             return asset;
         }
 
         /// <summary>A blank prefab: inactive under a hidden root so that Instantiate makes the live copies.</summary>
-        static GameObject MakePrefab(string name)
+        static GameObject MakePrefab(string path, string name)
         {
             if (prefabRoot == null) { prefabRoot = new GameObject("(prefabs)"); prefabRoot.SetActive(false); GameObject.live.Remove(prefabRoot); }
             var prefab = new GameObject(name, typeof(RectTransform)) { isPlaceholder = true };
             GameObject.live.Remove(prefab);
             prefab.transform.SetParentRaw(prefabRoot.transform);
+            string outline = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", path + ".txt");
+            var parents = new System.Collections.Generic.List<GameObject> { prefab };
+            if (System.IO.File.Exists(outline))
+                foreach (var line in System.IO.File.ReadAllLines(outline).Where(l => l.Trim().Length > 0))
+                {
+                    int depth = (line.Length - line.TrimStart(' ').Length) / 2 + 1;
+                    var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    parents.RemoveRange(depth, parents.Count - depth);
+                    var part = new GameObject(words[0], parents[depth - 1].transform.GetType()) { isPlaceholder = true };
+                    part.transform.SetParentRaw(parents[depth - 1].transform);
+                    parents.Add(part);
+                    foreach (var word in words.Skip(1)) Outline(part, word);
+                }
             var script = FindScript(Regex.Replace(name, "[0-9]+$", ""));
             if (script != null) prefab.AddComponent(script);
             return prefab;
+        }
+
+        /// <summary>One word of an outline line: tag=, layer=, pos=x,y, size=w,h (the RectTransform's or the BoxCollider2D's), or a component.</summary>
+        static void Outline(GameObject part, string word)
+        {
+            var kv = word.Split('=');
+            var xy = kv.Length > 1 && (kv[0] == "pos" || kv[0] == "size") ? kv[1].Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray() : null;
+            if (kv[0] == "tag") part.tag = kv[1];
+            else if (kv[0] == "layer") part.layer = int.TryParse(kv[1], out var n) ? n : LayerMask.NameToLayer(kv[1]);
+            else if (kv[0] == "pos") part.transform.localPosition = new Vector3(xy[0], xy[1], 0);
+            else if (kv[0] == "size" && part.GetComponents<BoxCollider2D>().FirstOrDefault() is BoxCollider2D box) box.size = new Vector2(xy[0], xy[1]);
+            else if (kv[0] == "size") ((RectTransform)part.transform).sizeDelta = new Vector2(xy[0], xy[1]);
+            else part.AddComponent(FindScript(word) ?? typeof(Resources).Assembly.GetTypes().First(t => t.Name == word && typeof(Component).IsAssignableFrom(t)));
         }
 
         internal static Type FindScript(string className)
