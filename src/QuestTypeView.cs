@@ -101,7 +101,7 @@ public class QuestTypeView : View {
 		ButtonSpecialQuest.GetComponent<Button>().onClick.RemoveAllListeners();
 		ButtonSpecialQuest.GetComponent<Button>().onClick.AddListener(() => {
 			// The second argument is the rarity times 10. QuestLevelView reads parameters[1] as
-			// bool, so this int would fail that cast when the return button is pressed.
+			// bool only when returning from a normal quest; an advent quest returns here unread.
 			ViewLoader.Instance.CleanLoad("QuestLevelView", (int) adventQuestUnits[index].unitId, CalcRarityOffset((int) adventQuestUnits[index].unitRarityId));
 		});
 		ButtonReturn.GetComponent<Button>().onClick.AddListener(() => {

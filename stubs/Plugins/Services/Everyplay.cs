@@ -1,5 +1,5 @@
 // Recording-service stand-in for the Everyplay plug-in: nothing is recorded, shared or played; a
-// recording only starts and stops, raising the events.
+// recording only starts and stops, raising the events; each call is reported on the log.
 using System;
 
 public static class Everyplay
@@ -15,12 +15,14 @@ public static class Everyplay
 
     public static void StartRecording()
     {
+        UnityEngine.Debug.Log("Everyplay: recording started");
         recording = true;
         RecordingStarted?.Invoke();
     }
 
     public static void StopRecording()
     {
+        UnityEngine.Debug.Log("Everyplay: recording stopped");
         recording = false;
         RecordingStopped?.Invoke();
     }
