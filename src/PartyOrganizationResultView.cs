@@ -325,9 +325,8 @@ public class PartyOrganizationResultView : View {
             int blankFood = requiredFood - (int)user.food;
             int requireRuby = GameUtils.ExchangeFoodToRuby(blankFood);
             if (user.ruby != null && user.ruby < requireRuby) {
-                requireRuby -= (int)user.ruby;
+                user.purchasedRuby -= requireRuby - (int)user.ruby;
                 user.ruby = 0;
-                user.purchasedRuby -= requireRuby;
             } else {
                 user.ruby -= requireRuby;
             }

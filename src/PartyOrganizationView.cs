@@ -168,11 +168,10 @@ public class PartyOrganizationView : View
 			this.textTacticLevel.text = this.leaderUserUnit.tacticLevel.ToString ();
 			this.tacticAttackTypeName.text = unit.tacticAttackTypeName.ToString ();
 			this.textArmTypeName.text = unit.armTypeName.ToString ();
-			var requiredUnitExpToTheNextLevel = SingletonMonoBehaviourFast<UnitManager> .Instance
+			float requiredUnitExpToTheNextLevel = SingletonMonoBehaviourFast<UnitManager> .Instance
 				.GetRequiredUnitExpToTheNextLevel (this.leaderUserUnit.level.Value, unit.unitRarityId.Value);
-			// If both values are integers this division truncates, so the gauge reads 0 until the
-			// level is reached; a zero requirement would also fail or give an infinite size
-			// depending on the type.
+			// The gauge is the fraction of exp toward the next level, for example 30 of 120 gives
+			// 0.25, as in HomeView.
 			this.scrollBarUnitExp.size = this.leaderUserUnit.exp.Value / requiredUnitExpToTheNextLevel;
 			this.textCurrentExp.text = this.leaderUserUnit.exp.ToString () + "/" + requiredUnitExpToTheNextLevel;
 			this.renameField.text = leaderUserUnit.userUnitName;
