@@ -307,6 +307,7 @@ public class UserManager : SingletonMonoBehaviourFast<UserManager>
         {
             this.isCreatedUser = false;
             CreateUserReward();
+            DropAndCreateUserPurchase();
         }
     }
 

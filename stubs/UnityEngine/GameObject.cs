@@ -18,6 +18,8 @@ namespace UnityEngine
         public int layer { get; set; }
         /// <summary>Set by the missing-art rule on blank placeholders (Resources).</summary>
         internal bool isPlaceholder;
+        /// <summary>Set on the parts a prefab outline declares (Resources).</summary>
+        internal bool isOutlined;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, typeof(Transform)) { }
@@ -119,7 +121,12 @@ namespace UnityEngine
         public Component[] GetComponents(Type type) { return components.Where(c => !c.isDestroyed && type.IsInstanceOfType(c)).ToArray(); }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            var found = GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            // missing art: on a blank placeholder the object itself stands for the child that would carry T
+            return found == null && isPlaceholder ? (T)(object)GetComponent(typeof(T)) : found;
+        }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {

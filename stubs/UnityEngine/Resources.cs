@@ -2,11 +2,13 @@
 // clips). Missing-art rule: Load of an asset that is not there gives a blank placeholder of the asked type,
 // named after the last path segment; a placeholder GameObject (a prefab) carries the game's MonoBehaviour
 // class named like the segment (trailing digits dropped), when there is one. A component on a placeholder
-// gets its null serialized references filled with blank child placeholders named after the field.
+// gets its null serialized references filled with blank child placeholders named after the field (a
+// field of type Object, a prefab reference, too).
 // Prefab outlines: where the game's code enumerates, counts or indexes a prefab's children, or reads their
 // positions or sizes, the prefab is built from Resources/<path>.txt beside the game's assembly (copied from
 // src/Resources/): one line a child, two spaces of indent a level, its name, then its components (Unity's or
-// the game's), tag=, layer=, pos=x,y, size=w,h. The parts it builds are placeholders too.
+// the game's), tag=, layer=, pos=x,y, size=w,h. The parts it builds are placeholders too, and a serialized
+// reference named like an outlined part points at that part, as the prefab's own references would.
 using System;
 using System.Collections;
 using System.Linq;
@@ -49,17 +51,21 @@ namespace UnityEngine
             prefab.transform.SetParentRaw(prefabRoot.transform);
             string outline = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", path + ".txt");
             var parents = new System.Collections.Generic.List<GameObject> { prefab };
+            var parts = new System.Collections.Generic.List<(GameObject, string[])>();
             if (System.IO.File.Exists(outline))
                 foreach (var line in System.IO.File.ReadAllLines(outline).Where(l => l.Trim().Length > 0))
                 {
                     int depth = (line.Length - line.TrimStart(' ').Length) / 2 + 1;
                     var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
                     parents.RemoveRange(depth, parents.Count - depth);
-                    var part = new GameObject(words[0], parents[depth - 1].transform.GetType()) { isPlaceholder = true };
+                    var part = new GameObject(words[0], parents[depth - 1].transform.GetType()) { isPlaceholder = true, isOutlined = true };
                     part.transform.SetParentRaw(parents[depth - 1].transform);
                     parents.Add(part);
-                    foreach (var word in words.Skip(1)) Outline(part, word);
+                    parts.Add((part, words));
                 }
+            // the components come once every part stands, so a reference can point at a part outlined after it
+            foreach (var (part, words) in parts)
+                foreach (var word in words.Skip(1)) Outline(part, word);
             var script = FindScript(Regex.Replace(name, "[0-9]+$", ""));
             if (script != null) prefab.AddComponent(script);
             return prefab;
@@ -94,6 +100,14 @@ namespace UnityEngine
             return scripts.TryGetValue(className, out var script) ? script : null;
         }
 
+        /// <summary>A part of the same prefab that its outline names like the field: the reference points there.</summary>
+        static Transform OutlinedPart(Component c, string name)
+        {
+            var top = c.transform;
+            while (top.parent != null && top.parent.gameObject.isPlaceholder) top = top.parent;
+            return top.gameObject.Subtree().FirstOrDefault(g => g.isOutlined && g.name == name)?.transform;
+        }
+
         internal static void FillSerializedReferences(Component c)
         {
             if (!c.gameObject.isPlaceholder || c is Transform) return;
@@ -101,10 +115,10 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute)) || f.GetValue(c) != null) continue;
-                    if (f.FieldType == typeof(GameObject))
-                        f.SetValue(c, c.transform.Find(f.Name).gameObject);
+                    if (f.FieldType == typeof(GameObject) || f.FieldType == typeof(Object))
+                        f.SetValue(c, (OutlinedPart(c, f.Name) ?? c.transform.Find(f.Name)).gameObject);
                     else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
-                        f.SetValue(c, c.transform.Find(f.Name).gameObject.GetComponent(f.FieldType));
+                        f.SetValue(c, (OutlinedPart(c, f.Name) ?? c.transform.Find(f.Name)).gameObject.GetComponent(f.FieldType));
                     else if (f.FieldType.IsArray)
                         f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
                     else if (f.FieldType == typeof(string))

@@ -32,7 +32,12 @@ INSERT INTO UnitType VALUES
   (2, 'Lancer', 2, 2, 2, 2, 'A lancer.'),
   (3, 'Archer', 1, 3, 3, 3, 'An archer.'),
   (4, 'Mage', 2, 4, 4, 1, 'A mage.'),
-  (5, 'Warrior', 1, 5, 5, 2, 'A warrior.');
+  (5, 'Warrior', 1, 5, 5, 2, 'A warrior.'),
+  -- the gacha-only units' own types: the gacha list reads Gacha.unitId as a unit type id, the draw as a unit id
+  (12, 'Paladin', 2, 2, 2, 2, 'A paladin.'),
+  (13, 'Ranger', 1, 3, 3, 3, 'A ranger.'),
+  (14, 'Sage', 2, 4, 4, 1, 'A sage.'),
+  (15, 'Berserker', 1, 5, 5, 2, 'A berserker.');
 
 CREATE TABLE UnitRarity (unitRarityId integer PRIMARY KEY, unitRarityName text, levelBound integer, star integer, arousalBound integer,
   accessoryEquipmentBound integer);
@@ -59,10 +64,10 @@ INSERT INTO Unit VALUES
   (10, 5, 3, 2, 0, 220, 44, 0, 1, 1, 0),
   (11, 1, 4, 3, 0, 280, 56, 0, 2, 0, 0),
   -- gacha-only units
-  (12, 2, 2, 1, 0, 160, 32, 0, 0, 0, 0),
-  (13, 3, 3, 2, 0, 210, 42, 0, 0, 0, 0),
-  (14, 4, 4, 3, 0, 270, 54, 0, 0, 0, 0),
-  (15, 5, 5, 1, 0, 340, 68, 0, 0, 0, 0),
+  (12, 12, 2, 1, 0, 160, 32, 0, 0, 0, 0),
+  (13, 13, 3, 2, 0, 210, 42, 0, 0, 0, 0),
+  (14, 14, 4, 3, 0, 270, 54, 0, 0, 0, 0),
+  (15, 15, 5, 1, 0, 340, 68, 0, 0, 0, 0),
   -- the training quest's unit (BattleTrainingTypeView)
   (5550, 5, 1, 1, 0, 60, 10, 0, 0, 0, 0);
 
@@ -82,8 +87,9 @@ INSERT INTO MysteryPack VALUES
   (1, 'Ruby pack', 'icon_ruby', 120, 0, 0, 0, 0, 0, 0, 10, 0, 0, 0, 0),
   (2, 'Starter pack', 'icon_starter', 360, 1, 5000, 1, 3000, 0, 100, 30, 0, 13, 1, 0);
 
-CREATE TABLE TipType (tipTypeId integer PRIMARY KEY, tipTypeName text);
-INSERT INTO TipType VALUES (1, 'Basics'), (2, 'Quests'), (3, 'Scout'), (4, 'Battle'), (5, 'Battle skills');
+-- tipId holds the type's id again, under the name the client's TipType entity reads it by
+CREATE TABLE TipType (tipTypeId integer PRIMARY KEY, tipId integer, tipTypeName text);
+INSERT INTO TipType VALUES (1, 1, 'Basics'), (2, 2, 'Quests'), (3, 3, 'Scout'), (4, 4, 'Battle'), (5, 5, 'Battle skills');
 
 CREATE TABLE Tip (tipId integer PRIMARY KEY, tipTypeId integer, tipName text, content text, modalTypeId integer);
 INSERT INTO Tip VALUES

@@ -1,7 +1,31 @@
-// Billing stand-in for the Soomla store plug-in: only the asset types that StoreAssets declares. No
-// purchase can be made here; the store answers unpaid.
+// Billing stand-in for the Soomla store plug-in: the asset types that StoreAssets declares, and a market
+// that answers every purchase unpaid (OnMarketPurchaseCancelled). Only a test's own call to
+// StoreEvents.CompletePurchase answers a purchase as paid.
+using System;
+
 namespace Soomla.Store
 {
+    public static class StoreInventory
+    {
+        public static void BuyItem(string itemId)
+        {
+            UnityEngine.Debug.Log("Store: " + itemId + " asked for; no market here, so it is not paid");
+            StoreEvents.Cancelled(itemId);
+        }
+    }
+
+    public static class StoreEvents
+    {
+        /// <summary>A purchase paid for: the item id and the market's order id.</summary>
+        public static event Action<string, string> OnMarketPurchase;
+        public static event Action<string> OnMarketPurchaseCancelled;
+
+        internal static void Cancelled(string itemId) { OnMarketPurchaseCancelled?.Invoke(itemId); }
+
+        /// <summary>For tests only: answers a purchase as paid. Nothing in the game, the Player or the start calls it.</summary>
+        public static void CompletePurchase(string itemId, string orderId) { OnMarketPurchase?.Invoke(itemId, orderId); }
+    }
+
     public interface IStoreAssets
     {
         int GetVersion();
