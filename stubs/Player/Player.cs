@@ -3,6 +3,7 @@
 //   show                 the open view's active objects as an indented tree
 //   tap NAME | tap A/B/C  taps the first active object of that name (or path) in the open view
 //   type NAME TEXT       types TEXT into that InputField and ends the edit
+//   drag A B             presses at A's position, moves to B's over a few frames and releases (the battle)
 //   wait SECONDS         runs the game for that long
 //   quit
 // After each command it runs frames until no coroutine waits on the network (bounded).
@@ -45,6 +46,14 @@ public static class Player
                     if (!EventSystem.Tap(target)) Console.WriteLine("nothing happened");
                     break;
                 }
+                case "drag":
+                {
+                    var names = parts.Length > 2 ? new[] { parts[1], parts[2] } : new string[0];
+                    var ends = names.Select(n => EngineHost.FindIn(view, n)).ToArray();
+                    if (ends.Length < 2 || ends.Any(e => e == null)) { Console.WriteLine("no such objects: " + line.Substring(4)); continue; }
+                    EngineHost.Drag(ends[0].transform.position, ends[1].transform.position);
+                    break;
+                }
                 case "type":
                 {
                     var field = parts.Length > 1 ? EngineHost.FindIn(view, parts[1])?.GetComponents<InputField>().FirstOrDefault() : null;
@@ -53,7 +62,7 @@ public static class Player
                     break;
                 }
                 default:
-                    Console.WriteLine("commands: show, tap NAME, type NAME TEXT, wait SECONDS, quit");
+                    Console.WriteLine("commands: show, tap NAME, type NAME TEXT, drag A B, wait SECONDS, quit");
                     continue;
             }
             EngineHost.RunFrame();

@@ -151,7 +151,8 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        static readonly string[] builtIn = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+        // Unity's built-in layers, then the project's own (user layers start at 8)
+        static readonly string[] builtIn = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Enemy" };
         public int value;
         public static int NameToLayer(string layerName)
         {

@@ -65,7 +65,22 @@ namespace UnityEngine
                 destroyQueue.Remove(item);
                 item.obj.DestroyNow();
             }
+            Input.EndFrame();
             if (PendingNetwork > 0) Thread.Sleep(1);
+        }
+
+        /// <summary>A finger's drag: presses at from, moves to to over a few frames, holds there a frame and releases.</summary>
+        public static void Drag(Vector3 from, Vector3 to, int frames = 6)
+        {
+            Input.Set(from, true);
+            RunFrame();
+            for (int i = 1; i <= frames; i++)
+            {
+                Input.Set(Vector3.Lerp(from, to, i / (float)frames), true);
+                RunFrame();
+            }
+            Input.Set(to, false);
+            RunFrame();
         }
 
         static List<MonoBehaviour> ActiveBehaviours()
@@ -130,12 +145,16 @@ namespace UnityEngine
         /// <summary>
         /// Missing-art rule: a Find that matches no live object takes the object for a part of the newest live
         /// placeholder prefab, and makes it there as a blank placeholder. With no such prefab live, nothing is
-        /// found, as in Unity (LoadCommonObject relies on that to load common_scene once).
+        /// found, as in Unity (LoadCommonObject relies on that to load common_scene once); nor is a numbered tag
+        /// beyond a series that the view's outline writes whole (T_-6 beside T_0 .. T_53).
         /// </summary>
         internal static GameObject MissingObject(string name, string tag)
         {
             var host = OpenView();
             if (host == null) return null;
+            // an outline that writes a numbered series of tagged parts (T_0 .. T_53) writes all of it
+            string series = tag == null ? null : System.Text.RegularExpressions.Regex.Replace(tag, "-?[0-9]+$", "");
+            if (series != tag && host.Subtree().Any(g => g.isOutlined && g.tag != series && System.Text.RegularExpressions.Regex.Replace(g.tag, "[0-9]+$", "") == series)) return null;
             var made = new GameObject(name ?? tag, host.transform.GetType()) { isPlaceholder = true };
             if (tag != null) made.tag = tag;
             made.transform.SetParent(host.transform, false);

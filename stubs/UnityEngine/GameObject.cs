@@ -174,7 +174,7 @@ namespace UnityEngine
 
         GameObject CopyTree(Dictionary<Object, Object> map, Transform parent)
         {
-            var copy = new GameObject(name, ownTransform.GetType()) { tag = tag, layer = layer, active = false, isPlaceholder = isPlaceholder };
+            var copy = new GameObject(name, ownTransform.GetType()) { tag = tag, layer = layer, active = false, isPlaceholder = isPlaceholder, isOutlined = isOutlined };
             map[this] = copy;
             map[ownTransform] = copy.ownTransform;
             copy.ownTransform.CopyFrom(ownTransform);

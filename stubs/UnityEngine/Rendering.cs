@@ -1,6 +1,7 @@
 // Stand-ins for what Unity draws, plays, animates or simulates: Canvas, Camera, renderers, particles,
 // Animator, audio, 2D physics and input. They keep the state the game sets and read it back; nothing is
-// drawn or played. An Animator state lasts one second of game time.
+// drawn or played. An Animator state lasts one second of game time; Physics2D only answers overlap and ray
+// tests; Input is the one pointer that the host's drag presses, moves and releases.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,7 +33,8 @@ namespace UnityEngine
         {
             get
             {
-                var go = GameObject.live.FirstOrDefault(g => g.activeInHierarchy && g.tag == "MainCamera" && g.GetComponent<Camera>() != null);
+                // the scene's camera is found by its tag, under the missing-object rule like any other Find
+                var go = GameObject.FindGameObjectWithTag("MainCamera");
                 return go != null ? go.GetComponent<Camera>() : null;
             }
         }
@@ -138,9 +140,27 @@ namespace UnityEngine
 
     public class AudioListener : Behaviour { public static float volume { get; set; } = 1f; }
 
-    public class Collider2D : Behaviour { }
-    public class BoxCollider2D : Collider2D { public Vector2 size { get; set; } }
-    public class CircleCollider2D : Collider2D { public float radius { get; set; } }
+    public class Collider2D : Behaviour
+    {
+        public Vector2 offset { get; set; }
+        public bool isTrigger { get; set; }
+        internal Vector2 Center { get { return new Vector2(transform.position.x + offset.x * transform.lossyScale.x, transform.position.y + offset.y * transform.lossyScale.y); } }
+        internal virtual bool Contains(Vector2 p) { return false; }
+    }
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; }
+        internal override bool Contains(Vector2 p)
+        {
+            var c = Center;
+            return Math.Abs(p.x - c.x) <= size.x * Math.Abs(transform.lossyScale.x) / 2 && Math.Abs(p.y - c.y) <= size.y * Math.Abs(transform.lossyScale.y) / 2;
+        }
+    }
+    public class CircleCollider2D : Collider2D
+    {
+        public float radius { get; set; }
+        internal override bool Contains(Vector2 p) { return Vector2.Distance(p, Center) <= radius * Math.Abs(transform.lossyScale.x); }
+    }
 
     public struct RaycastHit2D
     {
@@ -149,11 +169,36 @@ namespace UnityEngine
         public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
+    /// <summary>
+    /// Overlap and ray tests over the enabled Collider2Ds of active objects (box size and offset, circle
+    /// radius, scaled, at the object's world position), layer masks honoured. Where colliders overlap,
+    /// the one deepest in the hierarchy (drawn over the others) answers. No dynamics.
+    /// </summary>
     public static class Physics2D
     {
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask) { return new RaycastHit2D(); }
-        public static Collider2D OverlapPoint(Vector2 point) { return null; }
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask) { return null; }
+        const int AllLayers = -1;
+
+        static IEnumerable<Collider2D> Colliders(int layerMask)
+        {
+            return GameObject.live.Where(g => g.activeInHierarchy && (layerMask & (1 << g.layer)) != 0)
+                .SelectMany(g => g.GetComponents<Collider2D>()).Where(c => c.enabled)
+                .OrderByDescending(c => { int depth = 0; for (var t = c.transform; t != null; t = t.parent) depth++; return depth; });
+        }
+
+        public static Collider2D OverlapPoint(Vector2 point) { return OverlapPoint(point, AllLayers); }
+        public static Collider2D OverlapPoint(Vector2 point, int layerMask) { return Colliders(layerMask).FirstOrDefault(c => c.Contains(point)); }
+
+        /// <summary>The first collider met walking from origin along direction, in steps of one unit, up to distance.</summary>
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
+        {
+            var colliders = Colliders(layerMask).ToList();
+            for (float d = 0; d <= distance && colliders.Count > 0; d += 1f)
+            {
+                var hit = colliders.FirstOrDefault(c => c.Contains(origin + direction * d));
+                if (hit != null) return new RaycastHit2D { collider = hit };
+            }
+            return new RaycastHit2D();
+        }
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -161,18 +206,25 @@ namespace UnityEngine
 
     public enum KeyCode { None = 0, Escape = 27 }
 
-    /// <summary>No device: the Player's taps go through the EventSystem, so nothing is ever pressed here.</summary>
+    /// <summary>
+    /// No device: the Player's taps go through the EventSystem, and its drags (EngineHost.Drag) press, move
+    /// and release the one pointer here, which reads as the mouse and as one touch while pressed.
+    /// </summary>
     public static class Input
     {
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
-        public static int touchCount { get { return 0; } }
+        static bool pressed, pressedLastFrame;
+        public static Vector3 mousePosition { get; private set; }
+        public static int touchCount { get { return pressed ? 1 : 0; } }
         public static bool multiTouchEnabled { get; set; }
-        public static Touch GetTouch(int index) { throw new ArgumentOutOfRangeException(nameof(index)); }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
-        public static bool GetMouseButton(int button) { return false; }
+        public static Touch GetTouch(int index) { if (index >= touchCount) throw new ArgumentOutOfRangeException(nameof(index)); return new Touch { position = mousePosition }; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && pressed && !pressedLastFrame; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && !pressed && pressedLastFrame; }
+        public static bool GetMouseButton(int button) { return button == 0 && pressed; }
         public static bool GetKeyDown(KeyCode key) { return false; }
         public static bool GetKey(KeyCode key) { return false; }
+
+        internal static void Set(Vector3 position, bool down) { mousePosition = position; pressed = down; }
+        internal static void EndFrame() { pressedLastFrame = pressed; }
     }
 }
 

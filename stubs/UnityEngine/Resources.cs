@@ -3,7 +3,8 @@
 // named after the last path segment; a placeholder GameObject (a prefab) carries the game's MonoBehaviour
 // class named like the segment (trailing digits dropped), when there is one. A component on a placeholder
 // gets its null serialized references filled with blank child placeholders named after the field (a
-// field of type Object, a prefab reference, too).
+// field of type Object, a prefab reference, too). Transform.Find makes a missing part on a placeholder,
+// unless it is named like a prefab the game has loaded: that is an instance the game adds itself.
 // Prefab outlines: where the game's code enumerates, counts or indexes a prefab's children, or reads their
 // positions or sizes, the prefab is built from Resources/<path>.txt beside the game's assembly (copied from
 // src/Resources/): one line a child, two spaces of indent a level, its name, then its components (Unity's or
@@ -82,6 +83,12 @@ namespace UnityEngine
             else if (kv[0] == "size" && part.GetComponents<BoxCollider2D>().FirstOrDefault() is BoxCollider2D box) box.size = new Vector2(xy[0], xy[1]);
             else if (kv[0] == "size") ((RectTransform)part.transform).sizeDelta = new Vector2(xy[0], xy[1]);
             else part.AddComponent(FindScript(word) ?? typeof(Resources).Assembly.GetTypes().First(t => t.Name == word && typeof(Component).IsAssignableFrom(t)));
+        }
+
+        /// <summary>Whether the game has loaded a prefab of this name (the units it puts on the board, say).</summary>
+        internal static bool IsLoadedPrefabName(string name)
+        {
+            return loaded.Any(pair => pair.Key.Item2 == typeof(GameObject) && pair.Value != null && pair.Value.name == name);
         }
 
         internal static Type FindScript(string className)

@@ -57,7 +57,8 @@ namespace UnityEngine
                 var next = t.children.FirstOrDefault(c => c.name == part);
                 if (next == null)
                 {
-                    if (!t.gameObject.isPlaceholder) return null;
+                    // a blank part is made on a placeholder, but not one named like a prefab the game adds itself
+                    if (!t.gameObject.isPlaceholder || Resources.IsLoadedPrefabName(part)) return null;
                     next = EngineHost.MakeBlankChild(t.gameObject, part).transform;
                 }
                 t = next;
