@@ -21,7 +21,6 @@ public static class GameObjectUtility
         go.name = prefab.name;
         if (parent != null) {
             go.transform.SetParent(parent.transform, worldPositionStays);
-            go.layer = parent.layer;
         }
         return go;
     }

@@ -8,8 +8,9 @@
 // Prefab outlines: where the game's code enumerates, counts or indexes a prefab's children, or reads their
 // positions or sizes, the prefab is built from Resources/<path>.txt beside the game's assembly (copied from
 // src/Resources/): one line a child, two spaces of indent a level, its name, then its components (Unity's or
-// the game's), tag=, layer=, pos=x,y, size=w,h. The parts it builds are placeholders too, and a serialized
-// reference named like an outlined part points at that part, as the prefab's own references would.
+// the game's), tag=, layer=, pos=x,y, size=w,h; a line named "." describes the prefab's root itself. The
+// parts it builds are placeholders too, and a serialized reference named like an outlined part points at
+// that part, as the prefab's own references would.
 using System;
 using System.Collections;
 using System.Linq;
@@ -58,6 +59,7 @@ namespace UnityEngine
                 {
                     int depth = (line.Length - line.TrimStart(' ').Length) / 2 + 1;
                     var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (words[0] == ".") { parts.Add((prefab, words)); continue; }
                     parents.RemoveRange(depth, parents.Count - depth);
                     var part = new GameObject(words[0], parents[depth - 1].transform.GetType()) { isPlaceholder = true, isOutlined = true };
                     part.transform.SetParentRaw(parents[depth - 1].transform);

@@ -11,10 +11,11 @@ namespace Game.Tests
     {
         static bool Shown(string path) { return EngineHost.FindIn(EngineHost.OpenView(), path) != null; }
 
-        /// <summary>Level 1 of the first quest with a free deck of three units and the leader, as Go Battle opens it.</summary>
-        static BattleView StartBattle(int unitLevel = 1)
+        /// <summary>A level of the first quest with a free deck of three units and the leader, as Go Battle opens it.</summary>
+        static BattleView StartBattle(int unitLevel = 1, int questLevel = 1)
         {
             GameUtils.Rand = new System.Random(1);
+            pick = new System.Random(1);
             StartGame();
             foreach (var unit in UnitManager.Instance.FindUserUnits())
             {
@@ -22,7 +23,7 @@ namespace Game.Tests
                 UnitManager.Instance.userUnitDao.Put(DBManager.Instance.UserDb, unit);
             }
             PlayerPrefs.SetInt("SHOW_TUTORIAL_DECK_FREE", 1);
-            ViewLoader.Instance.CleanLoad("DeckOrganizationView", 1, 5, false);
+            ViewLoader.Instance.CleanLoad("DeckOrganizationView", questLevel, 5, false);
             EngineHost.Settle();
             Tap("UnitsRecord_0/Unit1");
             Tap("UnitsRecord_0/Unit2");
@@ -33,6 +34,9 @@ namespace Game.Tests
             return EngineHost.OpenView().GetComponent<BattleView>();
         }
 
+        /// <summary>Picks among equally good moves, so a player does not keep repeating one.</summary>
+        static System.Random pick;
+
         static List<GameObject> Tiles() { return Enumerable.Range(0, 54).Select(i => GameObject.FindGameObjectWithTag("T_" + i)).ToList(); }
 
         static Transform UnitOn(GameObject tile, string unit) { return tile.transform.Cast<Transform>().FirstOrDefault(c => c.name == unit); }
@@ -41,10 +45,11 @@ namespace Game.Tests
 
         /// <summary>
         /// One turn as a player plays it: a party unit is dragged onto a neighbouring tile from where its attack
-        /// range covers an enemy, or else one tile toward the nearest enemy; then the player waits for the menu
-        /// button to come back. Gives the dragged unit and the tile id it was dragged to.
+        /// range covers an enemy (or, for a player who does not attack, does not), else one tile toward the
+        /// nearest enemy; then the player waits for the menu button to come back. Gives the dragged unit and the
+        /// tile id it was dragged to.
         /// </summary>
-        static (Transform unit, int to) PlayTurn(BattleView battle)
+        static (Transform unit, int to) PlayTurn(BattleView battle, bool attack = true)
         {
             var tiles = Tiles();
             int Distance(int a, int b) { return System.Math.Abs(a % 6 - b % 6) + System.Math.Abs(a / 6 - b / 6); }
@@ -57,7 +62,7 @@ namespace Game.Tests
             var moves = from p in Enumerable.Range(0, 54) where UnitOn(tiles[p], "PartyUnit") != null
                         from n in new[] { p + 1, p - 1, p + 6, p - 6 }
                         where n >= 0 && n < 54 && (n / 6 == p / 6 || n % 6 == p % 6) && UnitOn(tiles[n], "EnemyUnit") == null
-                        orderby Covers(p, n) descending, enemies.Min(e => Distance(n, e)) - enemies.Min(e => Distance(p, e))
+                        orderby Covers(p, n) == attack descending, enemies.Min(e => Distance(n, e)) - enemies.Min(e => Distance(p, e)), pick.Next()
                         select (p, n);
             var (from, to) = moves.First();
             var unit = UnitOn(tiles[from], "PartyUnit");
@@ -113,12 +118,12 @@ namespace Game.Tests
         [Fact]
         public void ABattleLostOnItsLastTurnShowsTheLoseResultAndClearsNothing()
         {
-            var battle = StartBattle();
+            var battle = StartBattle(questLevel: 10);
             battle.RemainingTurnNumber = 1;
-            PlayTurn(battle);
+            PlayTurn(battle, attack: false);
             Assert.True(BattleEnded());
             Assert.Equal("lose", Find("battleResult").GetComponent<Image>().sprite.name);
-            Assert.Null(UserManager.Instance.FindUserQuest(5, 1));
+            Assert.Null(UserManager.Instance.FindUserQuest(5, 10));
             Tap("btnBattleEndHome");
             Assert.Equal("HomeView", ViewName);
         }
