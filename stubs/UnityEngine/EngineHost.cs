@@ -146,12 +146,13 @@ namespace UnityEngine
         /// Missing-art rule: a Find that matches no live object takes the object for a part of the newest live
         /// placeholder prefab, and makes it there as a blank placeholder. With no such prefab live, nothing is
         /// found, as in Unity (LoadCommonObject relies on that to load common_scene once); nor is a numbered tag
-        /// beyond a series that the view's outline writes whole (T_-6 beside T_0 .. T_53).
+        /// beyond a series that the view's outline writes whole (T_-6 beside T_0 .. T_53), nor an object named
+        /// or tagged like a prefab the game has loaded, which only the game's own instances are.
         /// </summary>
         internal static GameObject MissingObject(string name, string tag)
         {
             var host = OpenView();
-            if (host == null) return null;
+            if (host == null || Resources.IsLoadedPrefabName(name, tag)) return null;
             // an outline that writes a numbered series of tagged parts (T_0 .. T_53) writes all of it
             string series = tag == null ? null : System.Text.RegularExpressions.Regex.Replace(tag, "-?[0-9]+$", "");
             if (series != tag && host.Subtree().Any(g => g.isOutlined && g.tag != series && System.Text.RegularExpressions.Regex.Replace(g.tag, "[0-9]+$", "") == series)) return null;

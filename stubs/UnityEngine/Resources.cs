@@ -4,7 +4,8 @@
 // class named like the segment (trailing digits dropped), when there is one. A component on a placeholder
 // gets its null serialized references filled with blank child placeholders named after the field (a
 // field of type Object, a prefab reference, too). Transform.Find makes a missing part on a placeholder,
-// unless it is named like a prefab the game has loaded: that is an instance the game adds itself.
+// and GameObject.Find* a missing object under the open view, unless it is named (or tagged) like a prefab
+// the game has loaded: that is an instance the game adds itself.
 // Prefab outlines: where the game's code enumerates, counts or indexes a prefab's children, or reads their
 // positions or sizes, the prefab is built from Resources/<path>.txt beside the game's assembly (copied from
 // src/Resources/): one line a child, two spaces of indent a level, its name, then its components (Unity's or
@@ -87,10 +88,10 @@ namespace UnityEngine
             else part.AddComponent(FindScript(word) ?? typeof(Resources).Assembly.GetTypes().First(t => t.Name == word && typeof(Component).IsAssignableFrom(t)));
         }
 
-        /// <summary>Whether the game has loaded a prefab of this name (the units it puts on the board, say).</summary>
-        internal static bool IsLoadedPrefabName(string name)
+        /// <summary>Whether the game has loaded a prefab of this name, or whose root has this tag (the units and markers it puts on the board, say).</summary>
+        internal static bool IsLoadedPrefabName(string name, string tag = null)
         {
-            return loaded.Any(pair => pair.Key.Item2 == typeof(GameObject) && pair.Value != null && pair.Value.name == name);
+            return loaded.Any(pair => pair.Value is GameObject prefab && prefab != null && (name != null && prefab.name == name || tag != null && prefab.tag == tag));
         }
 
         internal static Type FindScript(string className)

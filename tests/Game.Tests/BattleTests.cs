@@ -35,13 +35,13 @@ namespace Game.Tests
         }
 
         /// <summary>Picks among equally good moves, so a player does not keep repeating one.</summary>
-        static System.Random pick;
+        static System.Random pick = new System.Random(1);
 
-        static List<GameObject> Tiles() { return Enumerable.Range(0, 54).Select(i => GameObject.FindGameObjectWithTag("T_" + i)).ToList(); }
+        internal static List<GameObject> Tiles() { return Enumerable.Range(0, 54).Select(i => GameObject.FindGameObjectWithTag("T_" + i)).ToList(); }
 
-        static Transform UnitOn(GameObject tile, string unit) { return tile.transform.Cast<Transform>().FirstOrDefault(c => c.name == unit); }
+        internal static Transform UnitOn(GameObject tile, string unit) { return tile.transform.Cast<Transform>().FirstOrDefault(c => c.name == unit); }
 
-        static bool BattleEnded() { return Shown("btnBattleEndHome"); }
+        internal static bool BattleEnded() { return Shown("btnBattleEndHome"); }
 
         /// <summary>
         /// One turn as a player plays it: a party unit is dragged onto a neighbouring tile from where its attack
@@ -50,6 +50,12 @@ namespace Game.Tests
         /// tile id it was dragged to.
         /// </summary>
         static (Transform unit, int to) PlayTurn(BattleView battle, bool attack = true)
+        {
+            return PlayTurn(() => battle.RemainingTurnNumber, () => battle.btnBattleMenu.GetComponent<Button>().interactable && !battle.Block, attack);
+        }
+
+        /// <summary>The same turn on either battle view: its remaining turns, and whether it waits for the player.</summary>
+        internal static (Transform unit, int to) PlayTurn(System.Func<int> remainingTurns, System.Func<bool> waitsForPlayer, bool attack = true)
         {
             var tiles = Tiles();
             int Distance(int a, int b) { return System.Math.Abs(a % 6 - b % 6) + System.Math.Abs(a / 6 - b / 6); }
@@ -66,10 +72,10 @@ namespace Game.Tests
                         select (p, n);
             var (from, to) = moves.First();
             var unit = UnitOn(tiles[from], "PartyUnit");
-            int turns = battle.RemainingTurnNumber;
+            int turns = remainingTurns();
             EngineHost.Drag(tiles[from].transform.position, tiles[to].transform.position);
-            Assert.True(EngineHost.RunUntil(() => battle.RemainingTurnNumber < turns || BattleEnded(), 20), "the turn did not end");
-            EngineHost.RunUntil(() => battle.btnBattleMenu.GetComponent<Button>().interactable && !battle.Block || BattleEnded());
+            Assert.True(EngineHost.RunUntil(() => remainingTurns() < turns || BattleEnded(), 20), "the turn did not end");
+            EngineHost.RunUntil(() => waitsForPlayer() || BattleEnded());
             return (unit, to);
         }
 
