@@ -15,7 +15,6 @@ namespace Game.Tests
         static BattleView StartBattle(int unitLevel = 1, int questLevel = 1)
         {
             GameUtils.Rand = new System.Random(1);
-            pick = new System.Random(1);
             StartGame();
             foreach (var unit in UnitManager.Instance.FindUserUnits())
             {
@@ -34,9 +33,6 @@ namespace Game.Tests
             return EngineHost.OpenView().GetComponent<BattleView>();
         }
 
-        /// <summary>Picks among equally good moves, so a player does not keep repeating one.</summary>
-        static System.Random pick = new System.Random(1);
-
         internal static List<GameObject> Tiles() { return Enumerable.Range(0, 54).Select(i => GameObject.FindGameObjectWithTag("T_" + i)).ToList(); }
 
         internal static Transform UnitOn(GameObject tile, string unit) { return tile.transform.Cast<Transform>().FirstOrDefault(c => c.name == unit); }
@@ -46,8 +42,8 @@ namespace Game.Tests
         /// <summary>
         /// One turn as a player plays it: a party unit is dragged onto a neighbouring tile from where its attack
         /// range covers an enemy (or, for a player who does not attack, does not), else one tile toward the
-        /// nearest enemy; then the player waits for the menu button to come back. Gives the dragged unit and the
-        /// tile id it was dragged to.
+        /// nearest enemy (among equal moves, not always the same one); then the player waits for the menu button to
+        /// come back. Gives the dragged unit and the tile id it was dragged to.
         /// </summary>
         static (Transform unit, int to) PlayTurn(BattleView battle, bool attack = true)
         {
@@ -65,14 +61,14 @@ namespace Game.Tests
                 var shift = tiles[n].transform.position - tiles[p].transform.position;
                 return UnitOn(tiles[p], "PartyUnit").Find("AttackRange").Cast<Transform>().Any(r => enemies.Any(e => Vector3.Distance(r.position + shift, tiles[e].transform.position) < 20));
             }
+            int turns = remainingTurns();
             var moves = from p in Enumerable.Range(0, 54) where UnitOn(tiles[p], "PartyUnit") != null
                         from n in new[] { p + 1, p - 1, p + 6, p - 6 }
                         where n >= 0 && n < 54 && (n / 6 == p / 6 || n % 6 == p % 6) && UnitOn(tiles[n], "EnemyUnit") == null
-                        orderby Covers(p, n) == attack descending, enemies.Min(e => Distance(n, e)) - enemies.Min(e => Distance(p, e)), pick.Next()
+                        orderby Covers(p, n) == attack descending, enemies.Min(e => Distance(n, e)) - enemies.Min(e => Distance(p, e)), (p * 31 + n * 17 + turns) % 7
                         select (p, n);
             var (from, to) = moves.First();
             var unit = UnitOn(tiles[from], "PartyUnit");
-            int turns = remainingTurns();
             EngineHost.Drag(tiles[from].transform.position, tiles[to].transform.position);
             Assert.True(EngineHost.RunUntil(() => remainingTurns() < turns || BattleEnded(), 20), "the turn did not end");
             EngineHost.RunUntil(() => waitsForPlayer() || BattleEnded());
