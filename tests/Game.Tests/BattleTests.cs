@@ -9,7 +9,6 @@ namespace Game.Tests
     /// <summary>The quest battle, opened by the organization result and played with drags over the board.</summary>
     public class BattleTests : GameTest
     {
-        static bool Shown(string path) { return EngineHost.FindIn(EngineHost.OpenView(), path) != null; }
 
         /// <summary>A level of the first quest with a free deck of three units and the leader, as Go Battle opens it.</summary>
         static BattleView StartBattle(int unitLevel = 1, int questLevel = 1)
@@ -22,8 +21,7 @@ namespace Game.Tests
                 UnitManager.Instance.userUnitDao.Put(DBManager.Instance.UserDb, unit);
             }
             PlayerPrefs.SetInt("SHOW_TUTORIAL_DECK_FREE", 1);
-            ViewLoader.Instance.CleanLoad("DeckOrganizationView", questLevel, 5, false);
-            EngineHost.Settle();
+            Open("DeckOrganizationView", questLevel, 5, false);
             Tap("UnitsRecord_0/Unit1");
             Tap("UnitsRecord_0/Unit2");
             Tap("UnitsRecord_0/Unit3");
@@ -112,8 +110,7 @@ namespace Game.Tests
 
             Tap("btnBattleEndHome");
             Assert.Equal("HomeView", ViewName);
-            ViewLoader.Instance.CleanLoad("QuestLevelView", 5);
-            EngineHost.Settle();
+            Open("QuestLevelView", 5);
             Assert.True(Find("levelRecord_0/Level2").GetComponent<Button>().interactable);
         }
 

@@ -110,6 +110,19 @@ namespace Game.Tests
 
         protected static string ViewName { get { return EngineHost.OpenView()?.name; } }
 
+        protected static bool Shown(string path) { return EngineHost.FindIn(EngineHost.OpenView(), path) != null; }
+
+        /// <summary>Opens a view as its callers do and lets it settle.</summary>
+        protected static void Open(string view, params object[] parameters) { ViewLoader.Instance.CleanLoad(view, parameters); EngineHost.Settle(); }
+
+        /// <summary>Changes the player's data and saves it as the game does.</summary>
+        protected static void SetUser(Action<Entity.User> change)
+        {
+            var user = UserManager.Instance.FindUser();
+            change(user);
+            UserManager.Instance.SyncSaveUser(user);
+        }
+
         /// <summary>Puts the server's master data where the master-data download would unpack it.</summary>
         protected void InstallMasterDb()
         {

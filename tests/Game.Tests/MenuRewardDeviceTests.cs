@@ -24,8 +24,7 @@ namespace Game.Tests
 
             Give((int)Const.ITEM_ID.FOOD, 500);
             Give((int)Const.ITEM_ID.GOLD, 200);
-            ViewLoader.Instance.CleanLoad("RewardView");
-            EngineHost.Settle();
+            Open("RewardView");
             Tap("buttonGetAll");
             Assert.Equal(200, UserManager.Instance.FindUser().gold);
             Assert.Equal(1000, UserManager.Instance.FindUser().food);

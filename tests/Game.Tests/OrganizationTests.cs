@@ -8,19 +8,11 @@ namespace Game.Tests
     /// <summary>Party, deck and result organization before a quest battle, and the nurture unit, through taps.</summary>
     public class OrganizationTests : GameTest
     {
-        static void Open(string view, params object[] parameters) { ViewLoader.Instance.CleanLoad(view, parameters); EngineHost.Settle(); }
 
         static int RequiredFood(int level, int questUnitId)
         {
             var unit = UnitManager.Instance.FindUnit(questUnitId);
             return GameUtils.GetRequireFood(UnitManager.Instance.GetQuestNo(questUnitId, UnitManager.ScoutType.Normal), level, false, (int)unit.unitRarityId);
-        }
-
-        static void SetUser(System.Action<Entity.User> change)
-        {
-            var user = UserManager.Instance.FindUser();
-            change(user);
-            UserManager.Instance.SyncSaveUser(user);
         }
 
         [Fact]

@@ -9,8 +9,6 @@ namespace Game.Tests
     public class QuestAndScoutTests : GameTest
     {
         static bool Interactable(string path) { return Find(path).GetComponent<Button>().interactable; }
-        static bool Shown(string path) { return EngineHost.FindIn(EngineHost.OpenView(), path) != null; }
-        static void Open(string view, params object[] parameters) { ViewLoader.Instance.CleanLoad(view, parameters); EngineHost.Settle(); }
 
         [Fact]
         public void QuestTypeShowsItsTutorialUntilTrainingAndLocksTheGachaQuestUntilAGachaUnitIsOwned()

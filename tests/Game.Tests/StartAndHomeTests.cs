@@ -27,8 +27,7 @@ namespace Game.Tests
         static void Reopen(System.Action<User> change)
         {
             change(UserManager.Instance.FindUser());
-            ViewLoader.Instance.CleanLoad("HomeView");
-            EngineHost.Settle();
+            Open("HomeView");
         }
 
         [Fact]

@@ -10,14 +10,6 @@ namespace Game.Tests
     /// <summary>The store, notices, help, tips and gacha views, opened from their callers through taps.</summary>
     public class StoreGachaTests : GameTest
     {
-        static bool Shown(string path) { return EngineHost.FindIn(EngineHost.OpenView(), path) != null; }
-
-        static void SetUser(System.Action<Entity.User> change)
-        {
-            var user = UserManager.Instance.FindUser();
-            change(user);
-            UserManager.Instance.SyncSaveUser(user);
-        }
 
         [Fact]
         public void TheStoreAnswersUnpaidAndAPaidPurchaseAddsPurchasedRubiesAndIsSent()
@@ -142,8 +134,7 @@ namespace Game.Tests
             StartGame();
             Assert.Equal(medal, (long)UserManager.Instance.FindUser().medal);
 
-            ViewLoader.Instance.CleanLoad("GachaView");
-            EngineHost.Settle();
+            Open("GachaView");
             Tap("gacha_1/bcoinButton");
             Tap("buttonModalSingle");
             Assert.Equal("StoreView", ViewName);

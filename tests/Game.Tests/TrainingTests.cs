@@ -8,7 +8,6 @@ namespace Game.Tests
     /// <summary>The training menu and the training battle, walked through its lessons with taps and drags.</summary>
     public class TrainingTests : GameTest
     {
-        static bool Shown(string path) { return EngineHost.FindIn(EngineHost.OpenView(), path) != null; }
 
         static GameObject Tile(string tag) { return GameObject.FindGameObjectWithTag(tag); }
 
@@ -41,8 +40,7 @@ namespace Game.Tests
             Assert.Equal("BattleView01", ViewName);
             Assert.Empty(EngineHost.Exceptions);
 
-            ViewLoader.Instance.CleanLoad("BattleTrainingTypeView");
-            EngineHost.Settle();
+            Open("BattleTrainingTypeView");
             Assert.False(Shown("TutorialController"));
             Tap("ButtonReturn");
             Assert.Equal("QuestTypeView", ViewName);
@@ -53,8 +51,7 @@ namespace Game.Tests
         {
             GameUtils.Rand = new System.Random(1);
             StartGame();
-            ViewLoader.Instance.CleanLoad("BattleTrainingTypeView");
-            EngineHost.Settle();
+            Open("BattleTrainingTypeView");
             Tap("TutorialCloseButton");
             Tap("ButtonTutorial");
             Assert.Equal("BattleTrainingView01", ViewName);
