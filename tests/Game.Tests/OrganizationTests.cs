@@ -34,6 +34,8 @@ namespace Game.Tests
             Tap("ButtonLeaderDecision");
             Tap("ButtonRandom");
             Assert.Equal(RequiredFood(1, 5).ToString(), TextOf("resourceText"));
+            Tap("Toggleboost");
+            Assert.Equal((2 * RequiredFood(1, 5)).ToString(), TextOf("resourceText"));
             SetUser(u => { u.food = 0; u.ruby = 0; u.purchasedRuby = 0; });
             Tap("ButtonRandom");
             Tap("ButtonNormal");

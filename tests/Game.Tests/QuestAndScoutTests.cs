@@ -97,6 +97,10 @@ namespace Game.Tests
             Assert.True(Interactable("unit_id_6"));
             Tap("unit_id_6");
             Assert.Equal(1, PlayerPrefs.GetInt("LAST_QUEST_ID", -1));
+            PlayerPrefs.SetInt("LAST_QUEST_ID", 4);
+            Open("QuestView");
+            Assert.Equal(0f, Find("ScrollView").GetComponent<ScrollRect>().verticalNormalizedPosition);
+            Tap("unit_id_6");
             Tap("levelRecord_0/Level1");
             Assert.Equal("PartyOrganizationView", ViewName);
             Tap("ButtonHome");
