@@ -25,6 +25,8 @@ namespace UnityEngine
         static GameObject prefabRoot;
         static System.Collections.Generic.Dictionary<string, Type> scripts;
         static readonly System.Collections.Generic.Dictionary<(string, Type), Object> loaded = new System.Collections.Generic.Dictionary<(string, Type), Object>();
+        /// <summary>The names and root tags of the prefabs made so far (prefabs stay for the life of the program).</summary>
+        static readonly System.Collections.Generic.HashSet<string> prefabNames = new System.Collections.Generic.HashSet<string>(), prefabTags = new System.Collections.Generic.HashSet<string>();
 
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
         public static Object Load(string path) { return Load(path, typeof(GameObject)); }
@@ -72,6 +74,8 @@ namespace UnityEngine
                 foreach (var word in words.Skip(1)) Outline(part, word);
             var script = FindScript(Regex.Replace(name, "[0-9]+$", ""));
             if (script != null) prefab.AddComponent(script);
+            prefabNames.Add(prefab.name);
+            prefabTags.Add(prefab.tag);
             return prefab;
         }
 
@@ -91,7 +95,7 @@ namespace UnityEngine
         /// <summary>Whether the game has loaded a prefab of this name, or whose root has this tag (the units and markers it puts on the board, say).</summary>
         internal static bool IsLoadedPrefabName(string name, string tag = null)
         {
-            return loaded.Any(pair => pair.Value is GameObject prefab && prefab != null && (name != null && prefab.name == name || tag != null && prefab.tag == tag));
+            return name != null && prefabNames.Contains(name) || tag != null && prefabTags.Contains(tag);
         }
 
         internal static Type FindScript(string className)
@@ -110,12 +114,12 @@ namespace UnityEngine
             return scripts.TryGetValue(className, out var script) ? script : null;
         }
 
-        /// <summary>A part of the same prefab that its outline names like the field: the reference points there.</summary>
-        static Transform OutlinedPart(Component c, string name)
+        /// <summary>What a serialized reference points at: the part its prefab's outline names like the field, else a blank child of that name.</summary>
+        static GameObject ReferencedPart(Component c, string name)
         {
             var top = c.transform;
             while (top.parent != null && top.parent.gameObject.isPlaceholder) top = top.parent;
-            return top.gameObject.Subtree().FirstOrDefault(g => g.isOutlined && g.name == name)?.transform;
+            return top.gameObject.Subtree().FirstOrDefault(g => g.isOutlined && g.name == name) ?? c.transform.Find(name).gameObject;
         }
 
         internal static void FillSerializedReferences(Component c)
@@ -126,9 +130,9 @@ namespace UnityEngine
                 {
                     if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute)) || f.GetValue(c) != null) continue;
                     if (f.FieldType == typeof(GameObject) || f.FieldType == typeof(Object))
-                        f.SetValue(c, (OutlinedPart(c, f.Name) ?? c.transform.Find(f.Name)).gameObject);
+                        f.SetValue(c, ReferencedPart(c, f.Name));
                     else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
-                        f.SetValue(c, (OutlinedPart(c, f.Name) ?? c.transform.Find(f.Name)).gameObject.GetComponent(f.FieldType));
+                        f.SetValue(c, ReferencedPart(c, f.Name).GetComponent(f.FieldType));
                     else if (f.FieldType.IsArray)
                         f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
                     else if (f.FieldType == typeof(string))
