@@ -81,7 +81,7 @@ public class GachaView : View
     {
         User user = UserManager.Instance.FindUser();
         textModalTitle.text = resources == "ruby" ? "ルビーガチャ" : "Bコインガチャ";
-        hasResourceNum.text = (resources == "ruby" ? user.GetTotalRuby() : user.bcoin).ToString();
+        hasResourceNum.text = Balance(user, resources).ToString();
         buttonModalSingle.onClick.RemoveAllListeners();
         buttonModalSingle.onClick.AddListener(() => DoGacha(SINGLE_PRICE, gachaTypeId, 1, resources));
         buttonModalMulti.onClick.RemoveAllListeners();
@@ -90,12 +90,20 @@ public class GachaView : View
     }
 
     /// <summary>
+    /// 支払いに使う通貨の所持数。ルビーは無償と有償の合計
+    /// </summary>
+    private static int? Balance(User user, string resources)
+    {
+        return resources == "ruby" ? user.GetTotalRuby() : user.bcoin;
+    }
+
+    /// <summary>
     /// 足りなければストアへ。足りればガチャを引いてユニットを保存し、代金を引いて演出へ
     /// </summary>
     private void DoGacha(int requiredNum, int gachaTypeId, int count, string resources)
     {
         User user = UserManager.Instance.FindUser();
-        if ((resources == "ruby" ? user.GetTotalRuby() : user.bcoin) < requiredNum)
+        if (Balance(user, resources) < requiredNum)
         {
             ViewLoader.Instance.CleanLoad("StoreView", "GachaView");
             return;
