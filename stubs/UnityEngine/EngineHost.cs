@@ -147,12 +147,13 @@ namespace UnityEngine
         /// placeholder prefab, and makes it there as a blank placeholder. With no such prefab live, nothing is
         /// found, as in Unity (LoadCommonObject relies on that to load common_scene once); nor is a numbered tag
         /// beyond a series that the view's outline writes whole (T_-6 beside T_0 .. T_53), nor an object named
-        /// or tagged like a prefab the game has loaded, which only the game's own instances are.
+        /// or tagged like a prefab the game has loaded, or with a tag the game's code sets (Line): only the game
+        /// makes those.
         /// </summary>
         internal static GameObject MissingObject(string name, string tag)
         {
             var host = OpenView();
-            if (host == null || Resources.IsLoadedPrefabName(name, tag)) return null;
+            if (host == null || Resources.IsMadeByGame(name, tag)) return null;
             // an outline that writes a numbered series of tagged parts (T_0 .. T_53) writes all of it
             string series = tag == null ? null : System.Text.RegularExpressions.Regex.Replace(tag, "-?[0-9]+$", "");
             if (series != tag && host.Subtree().Any(g => g.isOutlined && g.tag != series && System.Text.RegularExpressions.Regex.Replace(g.tag, "[0-9]+$", "") == series)) return null;

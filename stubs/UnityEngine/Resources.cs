@@ -5,7 +5,8 @@
 // gets its null serialized references filled with blank child placeholders named after the field (a
 // field of type Object, a prefab reference, too). Transform.Find makes a missing part on a placeholder,
 // and GameObject.Find* a missing object under the open view, unless it is named (or tagged) like a prefab
-// the game has loaded: that is an instance the game adds itself.
+// the game has loaded: that is an instance the game adds itself; nor under a tag the game's code gives its
+// own objects (`line.tag = "Line"`), read from its compiled methods.
 // Prefab outlines: where the game's code enumerates, counts or indexes a prefab's children, or reads their
 // positions or sizes, the prefab is built from Resources/<path>.txt beside the game's assembly (copied from
 // src/Resources/): one line a child, two spaces of indent a level, its name, then its components (Unity's or
@@ -24,6 +25,8 @@ namespace UnityEngine
     {
         static GameObject prefabRoot;
         static System.Collections.Generic.Dictionary<string, Type> scripts;
+        /// <summary>The tags the game's code sets as constants on the objects it makes (a string loaded just before a tag setter).</summary>
+        static readonly System.Collections.Generic.HashSet<string> codeTags = new System.Collections.Generic.HashSet<string>();
         static readonly System.Collections.Generic.Dictionary<(string, Type), Object> loaded = new System.Collections.Generic.Dictionary<(string, Type), Object>();
         /// <summary>The names and root tags of the prefabs made so far (prefabs stay for the life of the program).</summary>
         static readonly System.Collections.Generic.HashSet<string> prefabNames = new System.Collections.Generic.HashSet<string>(), prefabTags = new System.Collections.Generic.HashSet<string>();
@@ -92,10 +95,33 @@ namespace UnityEngine
             else part.AddComponent(FindScript(word) ?? typeof(Resources).Assembly.GetTypes().First(t => t.Name == word && typeof(Component).IsAssignableFrom(t)));
         }
 
-        /// <summary>Whether the game has loaded a prefab of this name, or whose root has this tag (the units and markers it puts on the board, say).</summary>
-        internal static bool IsLoadedPrefabName(string name, string tag = null)
+        /// <summary>
+        /// Whether only the game makes objects of this name or tag: it has loaded a prefab of this name, or whose root
+        /// has this tag (the units and markers it puts on the board), or its code sets this tag (lines).
+        /// </summary>
+        internal static bool IsMadeByGame(string name, string tag = null)
         {
-            return name != null && prefabNames.Contains(name) || tag != null && prefabTags.Contains(tag);
+            FindScript(""); // reads the game's code once
+            return name != null && prefabNames.Contains(name) || tag != null && (prefabTags.Contains(tag) || codeTags.Contains(tag));
+        }
+
+        /// <summary>Adds the constants of `x.tag = "Line"` in the game's methods: IL ldstr (0x72) then call/callvirt (0x28/0x6F) of a tag setter.</summary>
+        static void ReadCodeTags(Type type)
+        {
+            foreach (var m in type.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Cast<MethodBase>().Concat(type.GetConstructors(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)))
+            {
+                var il = m.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
+                for (int i = 0; i + 10 <= il.Length; i++)
+                {
+                    if (il[i] != 0x72 || il[i + 5] != 0x28 && il[i + 5] != 0x6F) continue;
+                    try
+                    {
+                        var setter = m.Module.ResolveMethod(BitConverter.ToInt32(il, i + 6));
+                        if (setter.Name == "set_tag" && setter.DeclaringType.Namespace == "UnityEngine") codeTags.Add(m.Module.ResolveString(BitConverter.ToInt32(il, i + 1)));
+                    }
+                    catch (Exception e) when (e is ArgumentException || e is BadImageFormatException) { }
+                }
+            }
         }
 
         internal static Type FindScript(string className)
@@ -110,6 +136,7 @@ namespace UnityEngine
                     .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
                     .Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType))
                     scripts.TryAdd(t.Name, t);
+                foreach (var t in scripts.Values.Select(t => t.Assembly).Where(a => a != typeof(Resources).Assembly).Distinct().SelectMany(a => a.GetTypes())) ReadCodeTags(t);
             }
             return scripts.TryGetValue(className, out var script) ? script : null;
         }

@@ -58,7 +58,7 @@ namespace UnityEngine
                 if (next == null)
                 {
                     // a blank part is made on a placeholder, but not one named like a prefab the game adds itself
-                    if (!t.gameObject.isPlaceholder || Resources.IsLoadedPrefabName(part)) return null;
+                    if (!t.gameObject.isPlaceholder || Resources.IsMadeByGame(part)) return null;
                     next = EngineHost.MakeBlankChild(t.gameObject, part).transform;
                 }
                 t = next;

@@ -11,9 +11,9 @@ namespace Game.Tests
     {
 
         /// <summary>A level of the first quest with a free deck of three units and the leader, as Go Battle opens it.</summary>
-        static BattleView StartBattle(int unitLevel = 1, int questLevel = 1)
+        static BattleView StartBattle(int unitLevel = 1, int questLevel = 1, int seed = 1)
         {
-            GameUtils.Rand = new System.Random(1);
+            GameUtils.Rand = new System.Random(seed);
             StartGame();
             foreach (var unit in UnitManager.Instance.FindUserUnits())
             {
@@ -125,6 +125,17 @@ namespace Game.Tests
             Assert.Null(UserManager.Instance.FindUserQuest(5, 10));
             Tap("btnBattleEndHome");
             Assert.Equal("HomeView", ViewName);
+        }
+
+        /// <summary>On this board the enemies' third turn comes when no line is left (no unit linked): Unity finds no Line then.</summary>
+        [Fact]
+        public void AnEnemyTurnWithNoLineOnTheBoardEndsAndGivesTheBoardBack()
+        {
+            var battle = StartBattle(seed: 3);
+            for (int turn = 0; turn < 3; turn++) PlayTurn(battle, attack: false);
+            Assert.Empty(EngineHost.Exceptions);
+            Assert.Equal(96, battle.RemainingTurnNumber);
+            Assert.True(battle.btnBattleMenu.GetComponent<Button>().interactable && !battle.Block);
         }
 
         [Fact]
