@@ -247,6 +247,8 @@ public class PartyOrganizationView : View
 					// The event system is switched back on only on the quest path; the store path
 					// leaves it off while the next view loads.
 					GameUtils.SetActivationOfEventSystem(true);
+					SingletonMonoBehaviourFast<UnitManager>.Instance.UpdateLeaderUserUnit(selectedUnitId);
+					SingletonMonoBehaviourFast<UnitManager>.Instance.SyncUserUnits();
 					if (isFree) {
 						ViewLoader.Instance.CleanLoad ("DeckOrganizationView", questLevel, questUnitId, isBoost);
 					} else {
@@ -261,8 +263,8 @@ public class PartyOrganizationView : View
 			} else {
 				textModalInfo.text = "フードを使って\nダンジョンに行きますか？";
 			}
-			// The chosen unit is saved as leader and synced only when food suffices; on the ruby
-			// path this call is not made here.
+			// The chosen unit is saved as leader and synced here when food suffices; the ruby path
+			// saves it when it goes on to the quest, not when it sends the player to the store.
 			SingletonMonoBehaviourFast<UnitManager>.Instance.UpdateLeaderUserUnit(selectedUnitId);
 			SingletonMonoBehaviourFast<UnitManager>.Instance.SyncUserUnits();
 			button.onClick.AddListener (() => {

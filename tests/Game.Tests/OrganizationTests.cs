@@ -82,17 +82,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ARandomPartyIsChargedOnOpenFoodThatIsShortIsBoughtWithRubiesInFullAndTheDecisionStartsTheBattle()
+        public void ARandomPartyIsChargedOnOpenFoodThatIsShortIsBoughtWithRubiesInFullTheChosenLeaderIsKeptAndTheDecisionStartsTheBattle()
         {
             StartGame();
             int required = RequiredFood(10, 5);
             // 60 food short costs 2 rubies: one free ruby and one purchased one pay for 100 food
             SetUser(u => { u.food = required - 60; u.ruby = 1; u.purchasedRuby = 5; });
             Open("PartyOrganizationView", 10, 5);
+            string leader = UnitManager.Instance.FindLeaderUserUnit().userUnitName;
+            Tap("UnitsRecord_0/Unit3");
+            string chosen = TextOf("textLeaderUnitName");
+            Assert.NotEqual(leader, chosen);
             Tap("ButtonLeaderDecision");
             Tap("ButtonRandom");
             Tap("ButtonNormal");
             Assert.Equal("PartyOrganizationResultView", ViewName);
+            Assert.Equal(chosen, UnitManager.Instance.FindLeaderUserUnit().userUnitName);
             var user = UserManager.Instance.FindUser();
             Assert.Equal(0, user.ruby);
             Assert.Equal(4, user.purchasedRuby);
