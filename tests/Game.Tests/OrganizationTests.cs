@@ -90,9 +90,8 @@ namespace Game.Tests
             SetUser(u => { u.food = required - 60; u.ruby = 1; u.purchasedRuby = 5; });
             Open("PartyOrganizationView", 10, 5);
             string leader = UnitManager.Instance.FindLeaderUserUnit().userUnitName;
-            Tap("UnitsRecord_0/Unit3");
-            string chosen = TextOf("textLeaderUnitName");
-            Assert.NotEqual(leader, chosen);
+            // the first leader is picked at random: another unit is chosen
+            string chosen = new[] { "Unit2", "Unit3" }.Select(unit => { Tap("UnitsRecord_0/" + unit); return TextOf("textLeaderUnitName"); }).First(name => name != leader);
             Tap("ButtonLeaderDecision");
             Tap("ButtonRandom");
             Tap("ButtonNormal");
