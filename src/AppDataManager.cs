@@ -466,6 +466,10 @@ public class AppDataManager : SingletonMonoBehaviourFast<AppDataManager>
                         // 기존 database file 백업, 완료 후 삭제..
                         if (System.IO.File.Exists(dlFilePath))
                         {
+                            if (System.IO.File.Exists(dlFilePath + ".old"))
+                            {
+                                System.IO.File.Delete(dlFilePath + ".old");
+                            }
                             System.IO.File.Move(dlFilePath, dlFilePath + ".old");
                         }
 
@@ -527,7 +531,10 @@ public class AppDataManager : SingletonMonoBehaviourFast<AppDataManager>
                                 // Runs whether writing succeeded or not, so each entry is counted
                                 // exactly once.
                                 count++;
-                                isFinished = true;
+                                if (count >= length)
+                                {
+                                    isFinished = true;
+                                }
                             }
                         }
 

@@ -14,6 +14,9 @@ namespace Game.Tests
         public void MasterDataIsDownloadedOnceForEachVersion()
         {
             _ = Server;
+            // an archive and its backup left by an earlier failed write
+            File.WriteAllText(Path.Combine(PersistentPath, "master.db.7z"), "partial");
+            File.WriteAllText(Path.Combine(PersistentPath, "master.db.7z.old"), "old");
             Run(AppDataManager.Instance.GetAppDataInfo());
             Assert.Equal(1, PlayerPrefs.GetInt("DBVERSION", 0));
             Assert.Equal(16, UnitManager.Instance.FindUnitIds().Count);
