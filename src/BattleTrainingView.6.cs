@@ -28,8 +28,7 @@ public partial class BattleTrainingView : View
         var upDownText = string.Empty;
         // 発動率
         var studyNum = GameUtils.CalcTacticEffectNum(myBattleUnit);
-        // Range 3 matches this first test, so a range-3 tactic only reaches its own team. The
-        // opponent branch is reached only for range 2.
+        // Range 1 reaches the own team, range 2 the opponent team, and range 3 both teams.
         if (myBattleUnit.Unit.Tactic.TacticRange == 1 || myBattleUnit.Unit.Tactic.TacticRange == 3)
         {
             foreach (var myBattleUnitObj in myTeamObjects.Values)
@@ -85,7 +84,7 @@ public partial class BattleTrainingView : View
             }
 
         }
-        else if (myBattleUnit.Unit.Tactic.TacticRange == 2 || myBattleUnit.Unit.Tactic.TacticRange == 3)
+        if (myBattleUnit.Unit.Tactic.TacticRange == 2 || myBattleUnit.Unit.Tactic.TacticRange == 3)
         {
             foreach (var enemyObj in opponentTeamObjects.Values)
             {
@@ -166,12 +165,13 @@ public partial class BattleTrainingView : View
                 // 38. The popup shows this full amount even when capping makes the real gain
                 // smaller.
                 var up = (int)Math.Ceiling(studyNum / 100f * unitMaxHp);
-                // Capping only affects the bar. battleUnit.Hp itself is not changed here.
+                // The healed HP is capped at max HP, and the bar shows the capped value.
                 float upHp = battleUnit.Hp + up;
                 if (upHp > unitMaxHp)
                 {
                     upHp = unitMaxHp;
                 }
+                battleUnit.Hp = upHp;
                 StartCoroutine(MoveUpDamage(myUnit.transform.position, up
                     , 1f
                     , colorOfRecovery
@@ -335,11 +335,11 @@ public partial class BattleTrainingView : View
             // This walks up from the next level and stops at the first level whose threshold is
             // above sumcombo; the level below it is reached. With 10 combos from level 2, level 4
             // needs 10, level 5 needs 15, so the level becomes 4. If even level 30's threshold is
-            // met, nothing inside runs and afterGuts keeps the old level.
-            for (int i = beforeGuts + 1; i <= 30; i++)
+            // met, the level becomes 30.
+            for (int i = beforeGuts + 1; i <= 31; i++)
             {
                 var required = requiredComboNum(i);
-                if (sumcombo < required)
+                if (sumcombo < required || i == 31)
                 {
                     PartyGutsNum = i - 1;
                     if (partyUnits != null)
@@ -380,10 +380,10 @@ public partial class BattleTrainingView : View
         {
             var beforeGuts = EnemyGutsNum;
             var afterGuts = EnemyGutsNum;
-            for (int i = beforeGuts + 1; i <= 30; i++)
+            for (int i = beforeGuts + 1; i <= 31; i++)
             {
                 var required = requiredComboNum(i);
-                if (sumcombo < required)
+                if (sumcombo < required || i == 31)
                 {
                     EnemyGutsNum = i - 1;
                     if (enemyUnits != null)
