@@ -623,7 +623,7 @@ public partial class BattleView : View
                 }
             }
         }
-        else if (myBattleUnit.Unit.Tactic.TacticRange == 2 || myBattleUnit.Unit.Tactic.TacticRange == 3)
+        if (myBattleUnit.Unit.Tactic.TacticRange == 2 || myBattleUnit.Unit.Tactic.TacticRange == 3)
         {
             //Enemy tactic
             foreach (GameObject go in otherUnits.Values)
@@ -722,7 +722,7 @@ public partial class BattleView : View
                 }
             }
         }
-        else if (myBattleUnit.Unit.Tactic.TacticRange == 2 || myBattleUnit.Unit.Tactic.TacticRange == 3)
+        if (myBattleUnit.Unit.Tactic.TacticRange == 2 || myBattleUnit.Unit.Tactic.TacticRange == 3)
         {
             foreach (GameObject go in otherUnits.Values)
             {
