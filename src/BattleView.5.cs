@@ -40,8 +40,7 @@ public partial class BattleView : View {
 		int count = 0;
 		string effectText = string.Empty;
 		int effectNum = GameUtils.CalcTacticEffectNum(myBattleUnit);
-		// Range 1 affects own side, 2 the opposing side, and 3 both. Because this is an if/else
-		// chain, range 3 only ever reaches the own-side branch.
+		// Range 1 affects own side, 2 the opposing side, and 3 both.
 		if(myBattleUnit.Unit.Tactic.TacticRange == 1 ||  myBattleUnit.Unit.Tactic.TacticRange == 3){
 			foreach(GameObject unit in myUnits.Values){
 				BattleUnit target = unit.GetComponent<BattleUnit>();
@@ -79,7 +78,8 @@ public partial class BattleView : View {
 						count++;
 				}
 			}
-		}else if(myBattleUnit.Unit.Tactic.TacticRange == 2 ||  myBattleUnit.Unit.Tactic.TacticRange == 3){
+		}
+		if(myBattleUnit.Unit.Tactic.TacticRange == 2 ||  myBattleUnit.Unit.Tactic.TacticRange == 3){
 			foreach(GameObject unit in enemyUnits.Values){
 
 				BattleUnit target = unit.GetComponent<BattleUnit>();
@@ -159,7 +159,8 @@ public partial class BattleView : View {
 					count++;
 				}
 			}
-		}else if(myBattleUnit.Unit.Tactic.TacticRange == 2 ||  myBattleUnit.Unit.Tactic.TacticRange == 3){
+		}
+		if(myBattleUnit.Unit.Tactic.TacticRange == 2 ||  myBattleUnit.Unit.Tactic.TacticRange == 3){
 			foreach(GameObject unit in enemyUnits.Values){
 				BattleUnit target = unit.GetComponent<BattleUnit>();
 				if(myBattleUnit.Unit.ArmTypeId != target.Unit.ArmTypeId || target.tacticBattleUnitIds.Contains(myBattleUnit.BattleUnitId)){
@@ -231,7 +232,8 @@ public partial class BattleView : View {
 					count++;
 				}
 			}
-		}else if(myBattleUnit.Unit.Tactic.TacticRange == 2 ||  myBattleUnit.Unit.Tactic.TacticRange == 3){
+		}
+		if(myBattleUnit.Unit.Tactic.TacticRange == 2 ||  myBattleUnit.Unit.Tactic.TacticRange == 3){
 			foreach(GameObject unit in enemyUnits.Values){
 				BattleUnit target = unit.GetComponent<BattleUnit>();
 				if(target.tacticBattleUnitIds.Contains(myBattleUnit.BattleUnitId)){
@@ -288,14 +290,14 @@ public partial class BattleView : View {
 				if(nextHp > maxHp){
 					nextHp = maxHp;
 				}
+				target.Hp = nextHp;
 				StartCoroutine(MoveUpDamage(unit.transform.position, recoveryNumber, 1f, colorOfRecovery, Color.black));
 
 				//バーの処理
 				GameObject unitBase = GameObjectUtility.FindChild("UnitBase", unit);
 				GameObject StatusCanvas = GameObjectUtility.FindChild(canvasName, unitBase);
 				GameObject HealthBar = GameObjectUtility.FindChild("HealthBar", StatusCanvas);
-				// The bar fraction is clamped to the range 0 to 1. Only the bar is updated here;
-				// target.Hp itself is not assigned.
+				// The bar fraction is clamped to the range 0 to 1.
 				float hpValue = nextHp / maxHp;
 				if(hpValue > 1f){
 					hpValue = 1f;
@@ -420,15 +422,15 @@ public partial class BattleView : View {
 		bool isGutsUpSe = false;
 		if(isParty){
 			int digDang = this.PartyGutsNum;
-			// diffGutsNum starts as the current level, so if no level up to 30 is missed the UI is
-			// shown with the unchanged level.
+			// diffGutsNum starts as the current level and is replaced by the level the loop settles
+			// on.
 			int diffGutsNum = this.PartyGutsNum;
 			// Finds the first level whose cumulative combo requirement is not yet met and settles
 			// on the level below it. Example: 6 combos with level 2 reaches level 3 (needs 6) but
 			// not level 4 (needs 10), so the level becomes 3.
-			for(int i = digDang + 1; i <= 30; i++){
+			for(int i = digDang + 1; i <= 31; i++){
 				int kkk = requiredComboNum(i);
-				if(this.SumComboNumber < kkk){
+				if(this.SumComboNumber < kkk || i == 31){
 					this.PartyGutsNum = i - 1;
 					if(this.partyUnits != null){
 						foreach(GameObject unit in this.partyUnits.Values){
@@ -466,10 +468,10 @@ public partial class BattleView : View {
 			// status canvas.
 			int digDang = this.EnemyGutsNum;
 			int diffGutsNum = this.EnemyGutsNum;
-			for(int i = digDang + 1; i <= 30; i++){
+			for(int i = digDang + 1; i <= 31; i++){
 				
 				int kkk = requiredComboNum(i);
-				if(this.SumEnemyComboNumber < kkk){
+				if(this.SumEnemyComboNumber < kkk || i == 31){
 					this.EnemyGutsNum = i - 1;
 					if(this.enemyUnits != null){
 						foreach(GameObject unit in this.enemyUnits.Values){

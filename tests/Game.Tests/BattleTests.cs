@@ -139,6 +139,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AHealingTacticRaisesTheSidesHpUpToItsMaximum()
+        {
+            StartBattle();
+            var units = Tiles().Select(t => UnitOn(t, "PartyUnit")).Where(u => u != null).Select(u => u.GetComponent<BattleUnit>()).ToList();
+            units[0].Hp = 1;
+            EngineHost.OpenView().GetComponent<BattleView>().HpUp(units[1], true);
+            Assert.True(units[0].Hp > 1);
+            Assert.All(units, u => Assert.True(u.Hp <= GameUtils.CalcBattleHp(u)));
+        }
+
+        [Fact]
         public void TheMenuOpensTheBattleTipsAndTheStopScreenLeadsHome()
         {
             var battle = StartBattle();
