@@ -358,7 +358,7 @@ public partial class BattleView : View
             }
 
             // バトルフィールドをスキャン(結果をclashedUnits:Dictionaryに格納)
-            clashedUnits.Add(myUnitGroup[myKey], contactedUnits);
+            clashedUnits[myUnitGroup[myKey]] = contactedUnits;
 
             // Unit(myUnitGroup) <--> Unit(myUnitGroup)
             for (int j = i + 1; j < myUnitGroup.Count; j++)
