@@ -517,7 +517,7 @@ public partial class BattleView : View
             yield return null;
         }
 
-        if (CheckEventActivation())
+        if (currentRemainTime > 0 || CheckEventActivation())
         {
             yield break;
         }
