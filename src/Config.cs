@@ -249,8 +249,8 @@ public static class Config
 	public const string GAMEOBJ_UNIT = "Unit";
 
 	//Layer名
-	public static readonly int LAYER_EVERYTHING 	= LayerMask.NameToLayer("Everything");
-	public static readonly int LAYER_NOTHING 		= LayerMask.NameToLayer("Nothing");
+	public static readonly int LAYER_EVERYTHING 	= ~0;	// マスク値（全レイヤー）
+	public static readonly int LAYER_NOTHING 		= 0;	// マスク値（レイヤーなし）
 	public static readonly int LAYER_DEFAULT 		= LayerMask.NameToLayer("Default");
 	public static readonly int LAYER_UI 			= LayerMask.NameToLayer("UI");
 	public static readonly int LAYER_ENEMY 			= LayerMask.NameToLayer("Enemy");
