@@ -273,7 +273,8 @@ public class DeckOrganizationView : View {
 				SingletonMonoBehaviourFast<BaseLoader>.Instance.ChangeSpriteFromAssetBundle(assetBundleName, assetName, this.iconUnits[pm]);
 				this.iconUnits[pm].SetActive(true);
 				this.buttonPartyMembers[pm].GetComponent<PartyMember>().UserUnit = userUnit;
-				// This listener is added without clearing the slot's earlier listeners first.
+				// The slot's earlier listeners are cleared before this listener is added.
+				this.buttonPartyMembers[pm].GetComponent<Button>().onClick.RemoveAllListeners();
 				this.buttonPartyMembers[pm].GetComponent<Button>().onClick.AddListener(delegate {
 					this.selectedUnitId = (int)userUnit.unitId;
 
@@ -518,7 +519,7 @@ public class DeckOrganizationView : View {
 		// is about 1.333.
 		if(ScreenRate > 1.32 && 1.34 > ScreenRate) {
 			foreach(GameObject target in panel) {
-				target.GetComponent<CanvasScaler>().referenceResolution.Set(852, 1136);
+				target.GetComponent<CanvasScaler>().referenceResolution = new Vector2(852, 1136);
 			}
 		}
 
