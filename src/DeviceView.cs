@@ -133,7 +133,7 @@ public class DeviceView : View
             {
                 foreach (GameObject canvasObj in canvasObjs)
                 {
-                    canvasObj.GetComponent<CanvasScaler>().referenceResolution.Set(852, 1136);
+                    canvasObj.GetComponent<CanvasScaler>().referenceResolution = new Vector2(852, 1136);
                 }
             }
         }
@@ -465,7 +465,7 @@ public class DeviceView : View
                 // A body starting with <html> is treated as a non-API page and is not parsed.
                 if (responseJson == null || responseJson.StartsWith("<html>"))
                 {
-                    yield break;
+                    throw new System.InvalidOperationException("Unexpected response body");
                 }
                 ResponseItem<UserAll> responseItem = JsonMapper.ToObject<ResponseItem<UserAll>>(responseJson);
                 UserAll userAll = responseItem.item;
@@ -544,7 +544,7 @@ public class DeviceView : View
                 string responseJson = httpRequest.response.Text;
                 if (responseJson == null || responseJson.StartsWith("<html>"))
                 {
-                    yield break;
+                    throw new System.InvalidOperationException("Unexpected response body");
                 }
                 ResponseItem<UserDeviceExchange> responseItem = JsonMapper.ToObject<ResponseItem<UserDeviceExchange>>(responseJson);
                 UserDeviceExchange userDeviceExchange = responseItem.item;
