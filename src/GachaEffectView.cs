@@ -172,7 +172,7 @@ public class GachaEffectView : View
                 resolution43 = true;
                 foreach (GameObject canvasObj in canvasObjs)
                 {
-                    canvasObj.GetComponent<CanvasScaler>().referenceResolution.Set(852, 1136);
+                    canvasObj.GetComponent<CanvasScaler>().referenceResolution = new Vector2(852, 1136);
                 }
             }
         }
