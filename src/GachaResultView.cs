@@ -150,10 +150,13 @@ public class GachaResultView : View {
       int medalNum = 0;
       int medalUnitNum = 0;
       int arousalUnitNum = 0;
+      foreach (Transform child in multiScrollContent.transform) {
+        Destroy(child.gameObject);
+      }
       for (int i = 0; i < results.Count; i++) {
 
-        // One row is added per result; rows already under multiScrollContent are not removed here,
-        // so a second Load adds more rows.
+        // One row is added per result; rows left under multiScrollContent by an earlier Load are
+        // removed before this loop.
         GachaMultiItem item = multiScrollContent.AddChild("UI/GachaMultiItem", true).GetComponent<GachaMultiItem>();
 
         Entity.Unit unitRow = UnitManager.Instance.FindUnit(results[i].UnitId);
