@@ -52,8 +52,8 @@ public class GameDataManager
     /// </summary>
     public static void Delete()
     {
-        // The cached token is not cleared here, so GetToken keeps returning it until the process
-        // restarts.
+        // The cached token is cleared here as well, so GetToken no longer returns it.
+        token = null;
         File.Delete(GetFilePath());
     }
 
