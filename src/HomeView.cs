@@ -542,7 +542,7 @@ public class HomeView : View
         {
             foreach (GameObject c in cs)
             {
-                c.GetComponent<CanvasScaler>().referenceResolution.Set(852f, 1136f);
+                c.GetComponent<CanvasScaler>().referenceResolution = new Vector2(852f, 1136f);
             }
         }
         // The unit detail canvas renders through the camera tagged ModalCamera, so it draws with
