@@ -207,7 +207,7 @@ public class NurtureOrganizationView : View
 					        idx = i % 7;
 
 						if (idx == 0) {
-								if (children.Count == 0 || (children.Count <= j + 1 && children [j] == null)) {
+								if (children.Count <= j || children [j] == null) {
 										if (resolution43)
 												unitRecord = GameObjectUtility.AddChild (contents, "Views/PartyOrganization/UnitsRecordForIpad");
 										else
