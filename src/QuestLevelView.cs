@@ -127,8 +127,9 @@ public class QuestLevelView : View {
 		if(iconUnit == null) iconUnit = GameObject.FindGameObjectWithTag("IconUnit");
 		questUnitId = (int) parameters[0];
 		QuestUnit = SingletonMonoBehaviourFast<UnitManager>.Instance.FindUnit(questUnitId);
-		// AddListener runs on every Load, and OnResume calls Load again, so the return button
-		// gains one more handler on each open or resume.
+		// Load runs on every open and resume, so earlier handlers are removed before the
+		// return button gets its handler for the current parameters.
+		buttonReturn.GetComponent<Button>().onClick.RemoveAllListeners();
 		buttonReturn.GetComponent<Button>().onClick.AddListener(() => {
 			UnitManager.ScoutType scoutType = UnitManager.ScoutType.Normal;
 			if(QuestUnit.adventSortOrder == 0) scoutType = UnitManager.ScoutType.Normal;
