@@ -97,22 +97,26 @@ public class QuestTypeView : View {
 			ButtonGachaQuest.GetComponent<Button>().interactable = false;
 		}
 		// The special-quest listener is cleared before it is re-added so repeated loads keep only
-		// one handler. The other buttons below are not cleared and gain a handler on each Load.
+		// one handler. The other buttons below are cleared the same way.
 		ButtonSpecialQuest.GetComponent<Button>().onClick.RemoveAllListeners();
 		ButtonSpecialQuest.GetComponent<Button>().onClick.AddListener(() => {
 			// The second argument is the rarity times 10. QuestLevelView reads parameters[1] as
 			// bool only when returning from a normal quest; an advent quest returns here unread.
 			ViewLoader.Instance.CleanLoad("QuestLevelView", (int) adventQuestUnits[index].unitId, CalcRarityOffset((int) adventQuestUnits[index].unitRarityId));
 		});
+		ButtonReturn.GetComponent<Button>().onClick.RemoveAllListeners();
 		ButtonReturn.GetComponent<Button>().onClick.AddListener(() => {
             ViewLoader.Instance.CleanLoad ("HomeView");
 		});
+		ButtonNormalQuest.GetComponent<Button>().onClick.RemoveAllListeners();
 		ButtonNormalQuest.GetComponent<Button>().onClick.AddListener(() => {
             ViewLoader.Instance.CleanLoad ("QuestView");
 		});
+		ButtonTrainingQuest.GetComponent<Button>().onClick.RemoveAllListeners();
 		ButtonTrainingQuest.GetComponent<Button>().onClick.AddListener(() => {
             ViewLoader.Instance.CleanLoad ("BattleTrainingTypeView");
 		});
+		ButtonGachaQuest.GetComponent<Button>().onClick.RemoveAllListeners();
 		ButtonGachaQuest.GetComponent<Button>().onClick.AddListener(() => {
 			ViewLoader.Instance.CleanLoad("QuestView", "Gacha");
 		});
