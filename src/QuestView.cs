@@ -50,6 +50,7 @@ public class QuestView : View
 		if (i == 0 || isGachaQuest)
 		{
 			go.SetActive (true);
+			buttonQuest.GetComponent<Button> ().interactable = true;
 			buttonQuest.GetComponent<Button> ().onClick.AddListener (() => {
 				if (!isGachaQuest) {
 					// Only the regular list remembers its position, because the gacha list never
@@ -193,6 +194,7 @@ public class QuestView : View
 			else
 			{
 				buttonQuest = contents.transform.GetChild (i).gameObject;
+				buttonQuest.SetActive (true);
 			}
 
 			var tileUnitSizeAssetBundleNoExtension = "unit_" + GameUtils.GetTileUnitSizeAssetBundle (Screen.width) + "_" + unitIds[i];
