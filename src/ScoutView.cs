@@ -616,7 +616,7 @@ public class ScoutView : View
 
             foreach (var go in GameObject.FindGameObjectsWithTag("CanvasScreenSpace"))
             {
-                go.GetComponent<UnityEngine.UI.CanvasScaler>().referenceResolution.Set(852f, 1136f);
+                go.GetComponent<UnityEngine.UI.CanvasScaler>().referenceResolution = new Vector2(852f, 1136f);
             }
         }
 
