@@ -123,14 +123,13 @@ public class TutorialController : MonoBehaviour
                     backButton.GetComponent<Button>().onClick.RemoveAllListeners();
                     backButton.GetComponent<Button>().onClick.AddListener(delegate
                     {
-                        currentIndex--;
-                        // Backing up from the first page hides it without showing another, leaving
-                        // no page visible.
-                        if (currentIndex >= 0)
+                        // Backing up from the first page keeps it shown.
+                        if (currentIndex > 0)
                         {
+                            currentIndex--;
                             CreateTutorial();
+                            go.SetActive(false);
                         }
-                        go.SetActive(false);
                     });
                 }
             }
@@ -148,8 +147,8 @@ public class TutorialController : MonoBehaviour
                     retryButton.GetComponent<Button>().onClick.AddListener(delegate
                     {
                         currentIndex = 0;
-                        CreateTutorial();
                         go.SetActive(false);
+                        CreateTutorial();
                     });
                 }
             }
@@ -190,8 +189,8 @@ public class TutorialController : MonoBehaviour
                     {
                         // Skip jumps to the last page rather than ending the tutorial.
                         currentIndex = tutorialList.Length - 1;
-                        CreateTutorial();
                         go.SetActive(false);
+                        CreateTutorial();
                     });
                 }
             }

@@ -35,6 +35,8 @@ namespace Game.Tests
             Assert.Equal("BattleTrainingTypeView", ViewName);
             Assert.True(Shown("TutorialController/TrainingSelectFirst"));
             Assert.Equal(1, PlayerPrefs.GetInt("SHOW_TUTORIAL_QUEST", 0));
+            Tap("TutorialBackButton");
+            Assert.True(Shown("TutorialController/TrainingSelectFirst"));
             Tap("TutorialCloseButton");
             Tap("ButtonTraining2");
             Assert.Equal("BattleView01", ViewName);
