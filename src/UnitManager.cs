@@ -1703,7 +1703,7 @@ public class UnitManager : SingletonMonoBehaviourFast<UnitManager>
         // 必要EXPの計算
         var nextLvExp = UnitManager.Instance.GetRequiredUnitExpToTheNextLevel(userUnit.level.Value, unit.unitRarityId.Value);
         // 超過した経験値を計算
-        int? insufG = (userUnit.exp.HasValue ? (nextLvExp - userUnit.exp.Value) : (int?)null);
+        int? insufG = (userUnit.exp.HasValue ? Mathf.Max(0, nextLvExp - userUnit.exp.Value) : (int?)null);
 
         // GOLDが足りているか
         if (user.gold.HasValue && insufG.HasValue && (user.gold.Value < insufG.Value))

@@ -79,6 +79,12 @@ namespace Game.Tests
             var unit = UnitManager.Instance.FindNurtureUserUnit();
             Assert.Equal(2, unit.tacticLevel);
             Assert.Equal(1, unit.arousal);
+
+            // exp beyond the next level's need levels the unit up and pays out no gold
+            Reopen(u => { u.traningTime = GameUtils.Now() - 260 * 60; u.gold = 0; });
+            Tap("ButtonUnit");
+            Assert.True(UnitManager.Instance.FindNurtureUserUnit().level > 2);
+            Assert.Equal(0, UserManager.Instance.FindUser().gold);
         }
 
         [Fact]
