@@ -735,8 +735,7 @@ public partial class BattleTrainingView : View
     {
         float fadeTime = 5f;
         float currentRemainTime = fadeTime;
-        // The loop stops early if the held time bar goes away, and then still falls through to the
-        // unlock step below.
+        // The loop stops early if the held time bar goes away, and then ends without unlocking.
         while (currentRemainTime > 0f && holdTimeBar != null)
         {
             currentRemainTime -= Time.deltaTime;
@@ -749,7 +748,7 @@ public partial class BattleTrainingView : View
             }
             yield return null;
         }
-        if (CheckEventActivation())
+        if (currentRemainTime > 0f || CheckEventActivation())
         {
             yield break;
         }
