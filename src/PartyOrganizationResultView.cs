@@ -365,7 +365,7 @@ public class PartyOrganizationResultView : View {
         // A height/width ratio between 1.32 and 1.34 (about 4:3) selects the second battle layout.
         if (adjustValue > 1.32f && 1.34f > adjustValue) {
             foreach (GameObject item in cameras) {
-                item.GetComponent<UnityEngine.UI.CanvasScaler>().referenceResolution.Set(852f, 1136f);
+                item.GetComponent<UnityEngine.UI.CanvasScaler>().referenceResolution = new Vector2(852f, 1136f);
             }
             nextViewName = "BattleView02";
         }
