@@ -325,12 +325,12 @@ public partial class BattleView : View {
 		if(isParty){
 			// The level before the increase is kept so the shown increase is the clamped gain.
 			// Example: 28 plus 5 caps at 30, so the gain shown is 2.
-			int digDang = this.PartyGutsNum;
+			int beforeGutsNum = this.PartyGutsNum;
 			if(this.partyUnits != null){
 				this.PartyGutsNum += tacticEffectNumber;
 				// Spirit level is capped at 30, the same cap GutsUpFromCombo stops at.
 				this.PartyGutsNum = Math.Min(this.PartyGutsNum, 30);
-				int diffGutsNum = this.PartyGutsNum - digDang;
+				int diffGutsNum = this.PartyGutsNum - beforeGutsNum;
 				
 				foreach(GameObject unit in this.partyUnits.Values){
 					BattleUnit target = unit.GetComponent<BattleUnit>();
@@ -339,7 +339,7 @@ public partial class BattleView : View {
 					
 					// A side already at the cap only shows the MAX text, with no HP refill and no
 					// bar change.
-					if(digDang == 30)
+					if(beforeGutsNum == 30)
 					{
 						StartCoroutine(MoveUpDamage(unit.transform.position,"魂MAX",1f,gutsColor,Color.black));
 					}else{
@@ -370,17 +370,17 @@ public partial class BattleView : View {
 			}
 		//敵の始動を上げる
 		}else{
-			int digDang = this.EnemyGutsNum;
+			int beforeGutsNum = this.EnemyGutsNum;
 			if(this.enemyUnits != null){
 				this.EnemyGutsNum += tacticEffectNumber;
 				this.EnemyGutsNum = Math.Min(this.EnemyGutsNum, 30);
-				int diffGutsNum = this.EnemyGutsNum - digDang;
+				int diffGutsNum = this.EnemyGutsNum - beforeGutsNum;
 				
 				foreach(GameObject unit in this.enemyUnits.Values){
 					BattleUnit target = unit.GetComponent<BattleUnit>();
 					float beforeHp = target.Hp;
 					target.Guts = this.EnemyGutsNum;
-					if(digDang == 30){
+					if(beforeGutsNum == 30){
 						StartCoroutine(MoveUpDamage(unit.transform.position, "魂MAX", 1f, gutsColor, Color.black));
 					}else{
 						StartCoroutine(MoveUpDamage(unit.transform.position, "↑" + diffGutsNum + "魂", 1f, gutsColor, Color.black));
@@ -421,16 +421,16 @@ public partial class BattleView : View {
 	public void GutsUpFromCombo(bool isParty){
 		bool isGutsUpSe = false;
 		if(isParty){
-			int digDang = this.PartyGutsNum;
+			int beforeGutsNum = this.PartyGutsNum;
 			// diffGutsNum starts as the current level and is replaced by the level the loop settles
 			// on.
 			int diffGutsNum = this.PartyGutsNum;
 			// Finds the first level whose cumulative combo requirement is not yet met and settles
 			// on the level below it. Example: 6 combos with level 2 reaches level 3 (needs 6) but
 			// not level 4 (needs 10), so the level becomes 3.
-			for(int i = digDang + 1; i <= 31; i++){
-				int kkk = requiredComboNum(i);
-				if(this.SumComboNumber < kkk || i == 31){
+			for(int i = beforeGutsNum + 1; i <= 31; i++){
+				int requiredCombo = requiredComboNum(i);
+				if(this.SumComboNumber < requiredCombo || i == 31){
 					this.PartyGutsNum = i - 1;
 					if(this.partyUnits != null){
 						foreach(GameObject unit in this.partyUnits.Values){
@@ -466,12 +466,12 @@ public partial class BattleView : View {
 		}else{
 			// Enemy side mirrors the party branch and uses the enemy combo total and the enemy
 			// status canvas.
-			int digDang = this.EnemyGutsNum;
+			int beforeGutsNum = this.EnemyGutsNum;
 			int diffGutsNum = this.EnemyGutsNum;
-			for(int i = digDang + 1; i <= 31; i++){
+			for(int i = beforeGutsNum + 1; i <= 31; i++){
 				
-				int kkk = requiredComboNum(i);
-				if(this.SumEnemyComboNumber < kkk || i == 31){
+				int requiredCombo = requiredComboNum(i);
+				if(this.SumEnemyComboNumber < requiredCombo || i == 31){
 					this.EnemyGutsNum = i - 1;
 					if(this.enemyUnits != null){
 						foreach(GameObject unit in this.enemyUnits.Values){
