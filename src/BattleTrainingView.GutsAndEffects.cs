@@ -159,7 +159,6 @@ public partial class BattleTrainingView : View
             foreach (var myUnit in myUnits.Values)
             {
                 var battleUnit = myUnit.GetComponent<BattleUnit>();
-                var maxHp = battleUnit.Hp;
                 float unitMaxHp = GameUtils.CalcBattleHp(battleUnit);
                 // The heal is rounded up from a percentage of max HP: 15% of 250 is 37.5, giving
                 // 38. The popup shows this full amount even when capping makes the real gain

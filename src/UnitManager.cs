@@ -71,7 +71,6 @@ public class UnitManager : SingletonMonoBehaviourFast<UnitManager>
 
     public List<Model.Unit> CreateUserDefaultPartyModelUnits(){
         var userPartyUnits = FindUserUnitByUnitIds(FindDefaultPartyUnitId());
-        int num = 1;
         for (int i = 0; i < userPartyUnits.Count; i++) {
             string mapAsset = "unit_"+ GameUtils.GetFullUnitSizeAssetBundle(Screen.width) + "_"+ userPartyUnits[i].unitId;
             string battleUnitAsset = "unit_f_"+GameUtils.GetFullUnitSizeAssetBundle(Screen.width) + "_"+ userPartyUnits[i].unitId;
