@@ -478,7 +478,7 @@ public partial class BattleTrainingView : View {
         this.currentSortOrder = 1;
         // The turn counter is reset from maxTurnNumber on every open and resume.
         this.RemainingTurnNumber = this.maxTurnNumber;
-        Application.targetFrameRate = 60;
+        Application.targetFrameRate = Config.GAME_FRAMERATE;
 
         // Expected parameters: [0] quest level, [1] enemy unit id, [2] party Unit list, [3]
         // sort-order to enemy list map, [4] leader unit id, and optionally [5] the tutorial flag.

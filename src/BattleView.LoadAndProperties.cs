@@ -21,7 +21,7 @@ public partial class BattleView : View
         GameUtils.SetActivationOfEventSystem(false);
         currentSortOrder = 1;
         RemainingTurnNumber = maxTurnNumber;
-        Application.targetFrameRate = 60;
+        Application.targetFrameRate = Config.GAME_FRAMERATE;
         questLevel = (int)parameters[0];
         questUnitId = (int)parameters[1];
         var partyUnitList = (List<Model.Unit>)parameters[2];

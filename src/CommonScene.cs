@@ -7,7 +7,7 @@ public class CommonScene : MonoBehaviour
     void Start()
     {
         // Vsync must be off, or Unity ignores targetFrameRate.
-        QualitySettings.vSyncCount = 0;
-        Application.targetFrameRate = 30;
+        QualitySettings.vSyncCount = Config.VSYNC_COUNT;
+        Application.targetFrameRate = Config.SYSTEM_FRAMERATE;
     }
 }

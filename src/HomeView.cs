@@ -759,7 +759,7 @@ public class HomeView : View
         GameUtils.SetActivationOfEventSystem(false);
         StartCoroutine(GetReward());
         StartCoroutine(GetNotice());
-        Application.targetFrameRate = 30;
+        Application.targetFrameRate = Config.SYSTEM_FRAMERATE;
         // User has to be assigned before the zero checks because they read the user field it sets.
         User = SingletonMonoBehaviourFast<UserManager>.Instance.FindUser();
         currentUnixTimeStamp = GameUtils.Now();
