@@ -150,9 +150,7 @@ public class GachaResultView : View {
       int medalNum = 0;
       int medalUnitNum = 0;
       int arousalUnitNum = 0;
-      foreach (Transform child in multiScrollContent.transform) {
-        Destroy(child.gameObject);
-      }
+      GameObjectUtility.DestoryChildren(multiScrollContent);
       for (int i = 0; i < results.Count; i++) {
 
         // One row is added per result; rows left under multiScrollContent by an earlier Load are
