@@ -40,10 +40,11 @@ public partial class BattleTrainingView : View
         // プレスが離された時に回す
         direction = Direction.None;
         StopPressedTimer();
-        // A release counts as a tap-rotate only when it was short (timer under pressedTime and no
-        // long press), landed on the same tile it started on, the unit was locked and no flick is
-        // in progress; any drag or flick skips rotation.
-        if (pressedTimer < pressedTime && !isLongPressed && prevHoldTile == holdTile && isLock == true && !(isDuringFlick == true))
+        // A release counts as a tap-rotate only when a unit is held, it was short (timer under
+        // pressedTime and no long press), landed on the same tile it started on, the unit was
+        // locked and no flick is in progress; any drag or flick skips rotation, and a tap that a
+        // lesson step refused holds no tile.
+        if (holdTile != null && pressedTimer < pressedTime && !isLongPressed && prevHoldTile == holdTile && isLock == true && !(isDuringFlick == true))
         {
             RotateAttackRange(0f, 0f, -90f);
             ScanBattleField(partyUnits, enemyUnits, ref clashedPartyUnits, linkedPartyTile, noLinkedPartyTile, spriteTile6,

@@ -513,8 +513,14 @@ public partial class BattleTrainingView : View
         }
         isOutside = false;
 
-        // Each tutorial step accepts only one specific unit; a tap on any other unit returns early
-        // so the player cannot leave the scripted step.
+        // Each tutorial step accepts only one specific unit; a tap on any other unit, or between
+        // tiles where no collider is touched, returns early so the player cannot leave the
+        // scripted step.
+        if (touchedCollider == null && (training == BattleTrainingView.Training.ROTATE1 || training == BattleTrainingView.Training.MOVE
+            || training == BattleTrainingView.Training.CHAIN || training == BattleTrainingView.Training.FLICK || training == BattleTrainingView.Training.FLICK2))
+        {
+            return;
+        }
         if (training == BattleTrainingView.Training.ROTATE1)
         {
             if (!IsPartyInTile(touchedCollider.gameObject))

@@ -68,6 +68,11 @@ namespace Game.Tests
             Tap("movieCancelButton");
             EngineHost.RunFor(1);
 
+            // a tap in the gap between two tiles touches no tile and is ignored
+            EngineHost.Drag((Tile("T_0").transform.position + Tile("T_1").transform.position) / 2, (Tile("T_0").transform.position + Tile("T_1").transform.position) / 2);
+            EngineHost.RunFor(1);
+            Assert.Empty(EngineHost.Exceptions);
+
             // move: another unit, or the marked unit elsewhere than the lesson's tile, goes back
             var start = MarkedUnitTile();
             var unit = start.transform.Cast<Transform>().First(c => c.name == "PartyUnit");
