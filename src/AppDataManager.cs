@@ -632,8 +632,9 @@ public class AppDataManager : SingletonMonoBehaviourFast<AppDataManager>
     }
 
     /// <summary>
-    /// Extracts the archive into the PPATH root. Plugin exceptions are logged and not rethrown, so
-    /// the caller continues.
+    /// Extracts the archive into the PPATH root. A plugin exception is logged and rethrown, and a
+    /// result code other than 1 is thrown, so the caller keeps no new version for data that was not
+    /// extracted.
     /// </summary>
     public void DoDecompression(string filename)
     {
@@ -656,6 +657,11 @@ public class AppDataManager : SingletonMonoBehaviourFast<AppDataManager>
         catch (Exception e)
         {
             Debug.Log(e);
+            throw;
+        }
+        if (lzres != 1)
+        {
+            throw new System.IO.IOException("Decompression of " + filename + " failed: " + lzres);
         }
     }
 

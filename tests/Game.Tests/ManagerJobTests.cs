@@ -14,6 +14,14 @@ namespace Game.Tests
         public void MasterDataIsDownloadedOnceForEachVersion()
         {
             _ = Server;
+            // a download cut short does not unpack: its version is not kept, so the next start fetches it again
+            string served = Path.Combine((string)typeof(GameServer.Server).GetField("filesDir", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Server), "master.db.7z");
+            byte[] archive = File.ReadAllBytes(served);
+            File.WriteAllBytes(served, archive.Take(archive.Length / 2).ToArray());
+            try { Run(AppDataManager.Instance.GetAppDataInfo()); }
+            finally { File.WriteAllBytes(served, archive); }
+            Assert.Equal(0, PlayerPrefs.GetInt("DBVERSION", 0));
+
             // an archive and its backup left by an earlier failed write
             File.WriteAllText(Path.Combine(PersistentPath, "master.db.7z"), "partial");
             File.WriteAllText(Path.Combine(PersistentPath, "master.db.7z.old"), "old");
