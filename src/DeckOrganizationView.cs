@@ -177,6 +177,13 @@ public class DeckOrganizationView : View {
 		int k = 0;
 		//init scroll view contents
 		List<GameObject> records = GameObjectUtility.FindChildren(this.contents);
+		// Tiles shown by an earlier load are hidden first; the loop below shows one for each unit
+		// held now, so a unit no longer held leaves no tile behind.
+		foreach (var record in records) {
+			foreach (var tile in GameObjectUtility.FindChildren(record)) {
+				tile.SetActive(false);
+			}
+		}
 		//パーティに入っているユニットの順番管理
 		int pm = 0;
 		//リーダーユニット

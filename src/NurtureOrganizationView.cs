@@ -176,6 +176,13 @@ public class NurtureOrganizationView : View
 				userUnits = SingletonMonoBehaviourFast<UnitManager>.Instance.FindUserUnits ();
 				int j = 0;
 				List<GameObject> children = GameObjectUtility.FindChildren (contents);
+				// Tiles shown by an earlier load are hidden first; the loop below shows one for each unit
+				// held now, so a unit no longer held leaves no tile behind.
+				foreach (var record in children) {
+					foreach (var tile in GameObjectUtility.FindChildren(record)) {
+						tile.SetActive(false);
+					}
+				}
 				
 				for (int i = 0; i < userUnits.Count; i++) {
 						// Only the unit flagged with nurture 1 becomes the selected unit and gets

@@ -318,6 +318,13 @@ public class PartyOrganizationView : View
 		
 		//ゲーム画面上にあるスクロール可能エリアの子オブジェクト
 		var childrenOfScrollViewContents = GameObjectUtility.FindChildren(contents);
+		// Tiles shown by an earlier load are hidden first; the loop below shows one for each unit
+		// held now, so a unit no longer held leaves no tile behind.
+		foreach (var record in childrenOfScrollViewContents) {
+			foreach (var tile in GameObjectUtility.FindChildren(record)) {
+				tile.SetActive(false);
+			}
+		}
 		
 		//ユニットタイル表示
 		for(var i = 0; i < userUnits.Count; i ++)
@@ -346,7 +353,7 @@ public class PartyOrganizationView : View
 			{
 				// Rows already under contents are reused by position and only missing ones are
 				// instantiated, so reopening does not duplicate rows. Rows beyond the current unit
-				// count are left as they were.
+				// count keep their tiles hidden.
 				if ( ( 0 == childrenOfScrollViewContents.Count ) || ( childrenOfScrollViewContents.Count <= unitsRecordCount ) || ( null == childrenOfScrollViewContents [ unitsRecordCount ] ) )
 				{
 					//表示エリアオブジェクトを生成
