@@ -69,7 +69,8 @@ namespace Game.Tests
             EngineHost.RunFor(1);
 
             // a tap in the gap between two tiles touches no tile and is ignored
-            EngineHost.Drag((Tile("T_0").transform.position + Tile("T_1").transform.position) / 2, (Tile("T_0").transform.position + Tile("T_1").transform.position) / 2);
+            var gap = (Tile("T_0").transform.position + Tile("T_1").transform.position) / 2;
+            EngineHost.Drag(gap, gap);
             EngineHost.RunFor(1);
             Assert.Empty(EngineHost.Exceptions);
 
